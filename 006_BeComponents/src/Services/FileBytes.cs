@@ -1,0 +1,6 @@
+namespace BeComponents.Services;
+
+/// <summary>
+/// Navn + binært indhold fra system-filvælger eller drag and drop (FileHelpers / FilePick.razor).
+/// </summary>
+public record FileBytes(string Name, byte[] Data);

@@ -1,0 +1,6 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using BeComponents.Stammdaten;
+using FenbeVan.Model;
+
+namespace BeComponents.Services;
