@@ -3,4 +3,4 @@ namespace FenbeVan.Model;
 /// <summary>
 /// what a one time cooling upgrade decided
 /// </summary>
-public enum LegacyCoolingOutcome { AlreadyZoned, NoCooling, AllZones, Ambiguous }
+public enum LegacyCoolingOutcome { AlreadyZoned, NoCooling, AllZones, Ambiguous, Inherited, CappedAtOne }

@@ -8,7 +8,7 @@ namespace BeCalc.Calculation;
 /// <summary>
 /// Boiler (Panna) consumption calculation — issues #53, #54, #64.
 ///
-/// Central boiler (HeatSupply=CentralHeat):
+/// Central boiler (HeatSupply=Boiler):
 ///   QBlDel = QHdHt + QHwDkBo
 ///   QBlUse = QBlDel + boiler loss
 ///
@@ -141,7 +141,7 @@ public static class BoilerCalc
 
         // ── Boiler-specific calculations (SJ_KZ1/2) ──
         double xq37 = 0, xq41 = 0;
-        if (b.HeatSupply == HeatSupplyType.CentralHeat && model.Boilers.Count > 0)
+        if (b.HeatSupply == HeatSupplyType.Boiler && model.Boilers.Count > 0)
         {
             var boiler = model.Boilers[0];
 
@@ -224,7 +224,7 @@ public static class BoilerCalc
 
         // ── QBLUSE: total boiler heat demand ──
         double xq40;
-        if (b.HeatSupply == HeatSupplyType.CentralHeat)
+        if (b.HeatSupply == HeatSupplyType.Boiler)
             xq40 = xq37;
         else if (b.HeatSupply == HeatSupplyType.DistrictHeat)
             xq40 = xq39;
@@ -235,7 +235,7 @@ public static class BoilerCalc
 
         // ── QBLLOSS: energy dissipated in boiler room ──
         double xq42;
-        if (b.HeatSupply == HeatSupplyType.CentralHeat)
+        if (b.HeatSupply == HeatSupplyType.Boiler)
             xq42 = xq41;
         else if (b.HeatSupply == HeatSupplyType.DistrictHeat)
             xq42 = xq43;
@@ -266,12 +266,12 @@ public static class BoilerCalc
             ? model.Boilers[0].AutoStb * hoursInMonth / 1000.0 : 0;
         double autoStbDist = model.DistrictExchanger != null
             ? model.DistrictExchanger.AutoStb * hoursInMonth / 1000.0 : 0;
-        double qblAuto = model.Building.HeatSupply == HeatSupplyType.CentralHeat ? autoStbBoiler : model.Building.HeatSupply == HeatSupplyType.DistrictHeat ? autoStbDist : 0;
+        double qblAuto = model.Building.HeatSupply == HeatSupplyType.Boiler ? autoStbBoiler : model.Building.HeatSupply == HeatSupplyType.DistrictHeat ? autoStbDist : 0;
         // Standby power goes through three divisions by 1000 in total: one in each autoStb term
         // and one here.
         results.QBlAuto[m] = qblAuto / 1000.0; // kWh/m²
 
-        if (model.Building.HeatSupply == HeatSupplyType.CentralHeat
+        if (model.Building.HeatSupply == HeatSupplyType.Boiler
             && model.Boilers.Count > 0)
         {
             var boiler = model.Boilers[0];

@@ -84,7 +84,7 @@ public static class DhwPipeCalc
         {
             // Only tanks with no electric heating contribute connection-pipe gain; DhwA and DhwS
             // tanks are skipped.
-            if (tank.ElHeat != ElHeatMode.None) continue;
+            if (tank.ElHeat != ElHeatMode.DhwN) continue;
 
             foreach (var pipe in tank.Pipes)
             {
@@ -114,7 +114,7 @@ public static class DhwPipeCalc
         foreach (var tank in model.DhwSystem.Tanks)
         {
             // Non-electric tanks: year-round — no PART scaling
-            if (tank.ElHeat == ElHeatMode.None)
+            if (tank.ElHeat == ElHeatMode.DhwN)
             {
                 foreach (var pipe in tank.Pipes)
                     lossW += PipeLossW(pipe, tfDh, model, climate, m);
@@ -342,7 +342,7 @@ public static class DhwPipeCalc
     {
         if (model.DhwSystem == null) return 0;
         var heatSupply = model.Building.HeatSupply;
-        bool sjSkkhv0Path = heatSupply == HeatSupplyType.CentralHeat
+        bool sjSkkhv0Path = heatSupply == HeatSupplyType.Boiler
                          || heatSupply == HeatSupplyType.DistrictHeat
                          || heatSupply == HeatSupplyType.BlockHeat;
         bool qhbAllowed = heatSupply == HeatSupplyType.Electric

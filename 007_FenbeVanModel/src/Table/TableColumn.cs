@@ -2,7 +2,7 @@ using System.Globalization;
 
 namespace FenbeVan.Model.Table;
 
-public enum TableCellKind { Text, Number, Auto }
+public enum TableCellKind { Text, Number, Auto, Code, Choice }
 
 /// <summary>
 /// one column of an editable table, getter and setter. Auto
