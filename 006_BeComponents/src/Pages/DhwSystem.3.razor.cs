@@ -1,12 +1,8 @@
-using Be.Calc;
-using Be.Calc.DomainServices.HeatLoadService.LoadCalcActions;
-using Be.Calc.Dto;
-using Be.Calc.Water;
 using BeComponents.Components;
-using BeComponents.Models;
 using BeComponents.Services;
-using BuildHelp.Ui.Help;
 using FenbeVan.Model;
+using FenbeVan.Validation;
+using System.Globalization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -15,10 +11,8 @@ using MudBlazor;
 
 namespace BeComponents.Pages;
 
-[Route("/brugsvand")]
 public partial class DhwSystem : BePageBase
 {
-    private const string PageId = "DhwSystem";
     private const string HeaterPageId = "WaterHeaters";
 
     /// <summary>
@@ -26,7 +20,6 @@ public partial class DhwSystem : BePageBase
     /// fits the icon box.
     /// </summary>
     private const string PlusIcon = "<g transform=\"scale(0.09375)\"><path d=\"M224,128a8,8,0,0,1-8,8H136v80a8,8,0,0,1-16,0V136H40a8,8,0,0,1,0-16h80V40a8,8,0,0,1,16,0v80h80A8,8,0,0,1,224,128Z\"/></g>";
-    private const string TrashIcon = "<g transform=\"scale(0.09375)\"><path d=\"M216,48H176V40a24,24,0,0,0-24-24H104A24,24,0,0,0,80,40v8H40a8,8,0,0,0,0,16h8V208a16,16,0,0,0,16,16H192a16,16,0,0,0,16-16V64h8a8,8,0,0,0,0-16ZM96,40a8,8,0,0,1,8-8h48a8,8,0,0,1,8,8v8H96Zm96,168H64V64H192ZM112,104v64a8,8,0,0,1-16,0V104a8,8,0,0,1,16,0Zm48,0v64a8,8,0,0,1-16,0V104a8,8,0,0,1,16,0Z\"/></g>";
 
     // Pipe grid columns
 
@@ -43,6 +36,9 @@ public partial class DhwSystem : BePageBase
             EventCallback.Factory.Create<string>(this, value => context.Item.Name = value));
         builder.CloseComponent();
     };
+
+    private RenderFragment<HeaderContext<DhwPipeWrapper>> PipeNameHeader =>
+        _ => ColumnHeader("FIELD_NAME", (string)Loc["FIELD_NAME"]);
 
     /// <summary>
     /// Every header pairs a help field id with a localized caption key. Each key must exist in both
@@ -146,7 +142,7 @@ public partial class DhwSystem : BePageBase
         // named label apart from the plain title when a heater is added or removed.
         if (heater != null)
         {
-            builder.AddContent(2, HelpField("FIELD_NAME",
+            builder.AddContent(2, HeaterHelpField("FIELD_NAME",
                 NameLabel(heater.Name, "SECTION_HEATER_EL", RenameHeaterEl)));
         }
         else
@@ -171,9 +167,9 @@ public partial class DhwSystem : BePageBase
         // alert from appearing next to them.
         if (heater != null)
         {
-            builder.AddContent(7, HelpField("FIELD_WHT_SHARE", HeaterElShareField(heater)));
-            builder.AddContent(8, HelpField("FIELD_WHT_LOSS", HeaterElLossField(heater)));
-            builder.AddContent(9, HelpField("FIELD_WHT_B", HeaterElBFactorField(heater)));
+            builder.AddContent(7, HeaterHelpField("FIELD_WHT_SHARE", HeaterElShareField(heater)));
+            builder.AddContent(8, HeaterHelpField("FIELD_WHT_LOSS", HeaterElLossField(heater)));
+            builder.AddContent(9, HeaterHelpField("FIELD_WHT_B", HeaterElBFactorField(heater)));
             return;
         }
 
@@ -188,7 +184,7 @@ public partial class DhwSystem : BePageBase
         builder.AddAttribute(1, "class", "d-flex align-center mb-4");
         if (heater != null)
         {
-            builder.AddContent(2, HelpField("FIELD_NAME",
+            builder.AddContent(2, HeaterHelpField("FIELD_NAME",
                 NameLabel(heater.Name, "SECTION_HEATER_GAS", RenameHeaterGas)));
         }
         else
@@ -213,11 +209,11 @@ public partial class DhwSystem : BePageBase
         // Its alert therefore takes sequence 12 instead of 10.
         if (heater != null)
         {
-            builder.AddContent(7, HelpField("FIELD_WHT_SHARE", HeaterGasShareField(heater)));
-            builder.AddContent(8, HelpField("FIELD_WHT_LOSS", HeaterGasLossField(heater)));
-            builder.AddContent(9, HelpField("FIELD_WHT_EFF", HeaterGasEfficiencyField(heater)));
-            builder.AddContent(10, HelpField("FIELD_WHT_PILOT", HeaterGasPilotField(heater)));
-            builder.AddContent(11, HelpField("FIELD_WHT_B", HeaterGasBFactorField(heater)));
+            builder.AddContent(7, HeaterHelpField("FIELD_WHT_SHARE", HeaterGasShareField(heater)));
+            builder.AddContent(8, HeaterHelpField("FIELD_WHT_LOSS", HeaterGasLossField(heater)));
+            builder.AddContent(9, HeaterHelpField("FIELD_WHT_EFF", HeaterGasEfficiencyField(heater)));
+            builder.AddContent(10, HeaterHelpField("FIELD_WHT_PILOT", HeaterGasPilotField(heater)));
+            builder.AddContent(11, HeaterHelpField("FIELD_WHT_B", HeaterGasBFactorField(heater)));
             return;
         }
 
@@ -256,7 +252,7 @@ public partial class DhwSystem : BePageBase
     /// Heater fields look up their help under HeaterPageId, not PageId. Grid column headers use
     /// PageId instead, so the two help sets stay separate.
     /// </summary>
-    private static RenderFragment HelpField(string fieldId, RenderFragment content) => builder =>
+    private static RenderFragment HeaterHelpField(string fieldId, RenderFragment content) => builder =>
     {
         builder.OpenComponent<FieldHelp>(0);
         builder.AddComponentParameter(1, "PageId", HeaterPageId);
@@ -314,6 +310,57 @@ public partial class DhwSystem : BePageBase
         builder.AddComponentParameter(1, "Severity", Severity.Info);
         builder.AddComponentParameter(2, "Dense", true);
         builder.AddAttribute(3, "ChildContent", (RenderFragment)(text => text.AddContent(0, (string)Loc[key])));
+        builder.CloseComponent();
+    };
+
+    private RenderFragment HeaterElShareField(HeaterElWrapper h) =>
+        HeaterNumberInput(h, "HEATER_EL", "dhw_frac", "FIELD_WHT_SHARE", "F2", () => h.DhwFrac, v => h.DhwFrac = v, BuildingLimits.DhwFrac);
+    private RenderFragment HeaterElLossField(HeaterElWrapper h) =>
+        HeaterNumberInput(h, "HEATER_EL", "heat_loss", "FIELD_WHT_LOSS", "F1", () => h.HeatLoss, v => h.HeatLoss = v, BuildingLimits.WhtHeatLoss);
+    private RenderFragment HeaterElBFactorField(HeaterElWrapper h) =>
+        HeaterNumberInput(h, "HEATER_EL", "b", "FIELD_WHT_B", "F2", () => h.B, v => h.B = v, BuildingLimits.WhtBFactor);
+    private RenderFragment HeaterGasShareField(HeaterGasWrapper h) =>
+        HeaterNumberInput(h, "HEATER_GAS", "dhw_frac", "FIELD_WHT_SHARE", "F2", () => h.DhwFrac, v => h.DhwFrac = v, BuildingLimits.DhwFrac);
+    private RenderFragment HeaterGasLossField(HeaterGasWrapper h) =>
+        HeaterNumberInput(h, "HEATER_GAS", "heat_loss", "FIELD_WHT_LOSS", "F1", () => h.HeatLoss, v => h.HeatLoss = v, BuildingLimits.WhtHeatLoss);
+    private RenderFragment HeaterGasEfficiencyField(HeaterGasWrapper h) =>
+        HeaterNumberInput(h, "HEATER_GAS", "ny", "FIELD_WHT_EFF", "F2", () => h.Efficiency, v => h.Efficiency = v, BuildingLimits.WhtEfficiency);
+    private RenderFragment HeaterGasPilotField(HeaterGasWrapper h) =>
+        HeaterNumberInput(h, "HEATER_GAS", "pilot_flame", "FIELD_WHT_PILOT", "F0", () => h.Pilot, v => h.Pilot = v, BuildingLimits.WhtPilot);
+    private RenderFragment HeaterGasBFactorField(HeaterGasWrapper h) =>
+        HeaterNumberInput(h, "HEATER_GAS", "b", "FIELD_WHT_B", "F2", () => h.B, v => h.B = v, BuildingLimits.WhtBFactor);
+
+    /// <summary>
+    /// Typing records and stores the raw value; leaving the field clamps it to the limit, records
+    /// that and flushes the edit (the order private.DhwSystem.cs keeps for the gas heater).
+    /// </summary>
+    private RenderFragment HeaterNumberInput(WrapperBase heater, string section, string key, string fieldId, string format,
+        Func<double> get, Action<double> set, BuildingLimits.FieldLimit limit) => builder =>
+    {
+        void Store(double v)
+        {
+            RecordField((string)Loc[fieldId], get().ToString(format), v.ToString(format), heater.Uid, section, key,
+                get().ToString(CultureInfo.InvariantCulture), v.ToString(CultureInfo.InvariantCulture));
+            set(v);
+        }
+        builder.OpenComponent<BeNumericField<double>>(0);
+        builder.AddComponentParameter(1, "Variant", Variant.Outlined);
+        builder.AddComponentParameter(2, "ShrinkLabel", true);
+        builder.AddComponentParameter(3, "Margin", Margin.Dense);
+        builder.AddComponentParameter(4, "HideSpinButtons", true);
+        builder.AddComponentParameter(5, "Label", (string)Loc[fieldId]);
+        builder.AddComponentParameter(6, "Value", get());
+        builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<double>(this, v => { Store(v); Changed(); }));
+        builder.AddComponentParameter(8, "Format", format);
+        builder.AddComponentParameter(9, "Error", Validation.IsInvalid(get(), limit));
+        builder.AddComponentParameter(10, "ErrorText", Validation.GetErrorText(get(), limit));
+        builder.AddComponentParameter(11, "OnBlur", EventCallback.Factory.Create<FocusEventArgs>(this, _ =>
+        {
+            Store(Validation.Correct(get(), limit));
+            FlushEdit();
+            Changed();
+        }));
+        builder.AddComponentParameter(12, "Class", "mb-3");
         builder.CloseComponent();
     };
 }

@@ -1,4 +1,3 @@
-using BeComponents.Clt;
 using BeComponents.Components;
 using FenbeVan.Model;
 using BeDoc;
@@ -10,33 +9,11 @@ using MudBlazor;
 
 namespace BeComponents.Pages;
 
-[Route("/brugsvand")]
 public partial class DhwSystem : BePageBase
 {
     private const string TankIcon = "<g transform=\"scale(0.09375)\"><path d=\"M240,96H208a8,8,0,0,0-8-8H136a8,8,0,0,0-8,8H64V52A12,12,0,0,1,76,40a12.44,12.44,0,0,1,12.16,9.59,8,8,0,0,0,15.68-3.18A28.32,28.32,0,0,0,76,24,28,28,0,0,0,48,52V96H16a8,8,0,0,0-8,8v40a56.06,56.06,0,0,0,56,56v16a8,8,0,0,0,16,0V200h96v16a8,8,0,0,0,16,0V200a56.06,56.06,0,0,0,56-56V104A8,8,0,0,0,240,96Zm-48,8v32H144V104Zm40,40a40,40,0,0,1-40,40H64a40,40,0,0,1-40-40V112H128v32a8,8,0,0,0,8,8h64a8,8,0,0,0,8-8V112h24Z\"/></g>";
 
     private const string DeleteIcon = "<g transform=\"scale(0.09375)\"><path d=\"M216,48H176V40a24,24,0,0,0-24-24H104A24,24,0,0,0,80,40v8H40a8,8,0,0,0,0,16h8V208a16,16,0,0,0,16,16H192a16,16,0,0,0,16-16V64h8a8,8,0,0,0,0-16ZM96,40a8,8,0,0,1,8-8h48a8,8,0,0,1,8,8v8H96Zm96,168H64V64H192ZM112,104v64a8,8,0,0,1-16,0V104a8,8,0,0,1,16,0Zm48,0v64a8,8,0,0,1-16,0V104a8,8,0,0,1,16,0Z\"/></g>";
-
-    [Inject] protected DhwSystemClient SClt { get; set; }
-
-    /// <summary>
-    /// The client must be initialised before the page reads its system or selected tank.
-    /// </summary>
-    protected override async Task OnSynchronizeInitializeAsync()
-    {
-        await SClt.InitializeAsync();
-    }
-
-    /// <summary>
-    /// Falls back to the first tank when nothing is selected, and yields null only when the system
-    /// has no tanks, so callers must handle null.
-    /// </summary>
-    private DhwTankWrapper? GetSelectedTank()
-    {
-        if (SClt.SelectedTank != null) return SClt.SelectedTank;
-        if (SClt.System.Tanks.Count > 0) return SClt.System.Tanks[0];
-        return null;
-    }
 
     private void SetTankExpanded(DhwTankWrapper tank, bool value)
     {
@@ -93,6 +70,10 @@ public partial class DhwSystem : BePageBase
         Changed();
     }
 
+    private RenderFragment TankSectionTitle => text => text.AddContent(0, (string)Loc["SECTION_DHW_TANK"]);
+    private RenderFragment TankUsageTitle => text => text.AddContent(0, (string)Loc["SECTION_DHW_LOAD_PUMP"]);
+    private RenderFragment TankUsageHint => text => text.AddContent(0, (string)Loc["CAPTION_DHW_LOAD_PUMP"]);
+
     private RenderFragment TankBodyContent(DhwTankWrapper tank) => builder =>
     {
         builder.OpenComponent<MudText>(173);
@@ -113,7 +94,7 @@ public partial class DhwSystem : BePageBase
     {
         AddFullWidthItem(builder, 182, TankDataCard(tank));
         AddFullWidthItem(builder, 417, TankPipesSection(tank));
-        AddFullWidthItem(builder, 524, TankSecondPipesSection(tank));
+        AddFullWidthItem(builder, 524, TankPumpSection(tank));
     };
 
     /// <summary>
@@ -159,7 +140,7 @@ public partial class DhwSystem : BePageBase
         builder.CloseComponent();
         builder.OpenComponent<MudGrid>(363);
         builder.AddComponentParameter(364, "Spacing", 1);
-        builder.AddAttribute(365, "ChildContent", TankUsageFields(tank));
+        builder.AddAttribute(365, "ChildContent", TankLoadRow(tank));
         builder.CloseComponent();
     };
 
@@ -170,11 +151,11 @@ public partial class DhwSystem : BePageBase
         AddTankItem(builder, 193, 6, 3, TankCountField(tank));
         AddTankItem(builder, 211, 6, 3, TankDhwPartField(tank));
         AddTankItem(builder, 229, 6, 3, TankDhwVolumeField(tank));
-        AddTankItem(builder, 247, 6, 3, TankField4(tank));
-        AddTankItem(builder, 265, 12, 3, TankField5(tank));
-        AddTankItem(builder, 298, 12, 3, TankField6(tank));
-        AddTankItem(builder, 311, 6, 3, TankField7(tank));
-        AddTankItem(builder, 329, 6, 3, TankField8(tank));
+        AddTankItem(builder, 247, 6, 3, TankOutletTempField(tank));
+        AddTankItem(builder, 265, 12, 3, TankElHeatField(tank));
+        AddTankItem(builder, 298, 12, 3, TankSolarField(tank));
+        AddTankItem(builder, 311, 6, 3, TankHeatLossField(tank));
+        AddTankItem(builder, 329, 6, 3, TankBFactorField(tank));
     };
 
     /// <summary>
@@ -247,6 +228,6 @@ public partial class DhwSystem : BePageBase
 
     private RenderFragment TankDhwVolumeField(DhwTankWrapper tank) => builder =>
     {
-        AddFieldHelp(builder, 233, "FIELD_DHW_VOL", TankDhwVolumeInput(tank));
+        AddFieldHelp(builder, 233, "FIELD_DHW_VOL", TankVolumeInput(tank));
     };
 }

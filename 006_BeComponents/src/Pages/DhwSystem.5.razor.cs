@@ -8,7 +8,6 @@ using MudBlazor;
 
 namespace BeComponents.Pages
 {
-    [Route("/brugsvand")]
     public partial class DhwSystem : BePageBase
     {
         /// <summary>
@@ -118,6 +117,11 @@ namespace BeComponents.Pages
             builder.CloseComponent();
         }
 
+        private RenderFragment ElHeatTextN => text => text.AddContent(0, (string)Loc["OPT_EL_HEAT_NEJ"]);
+        private RenderFragment ElHeatTextS => text => text.AddContent(0, (string)Loc["OPT_EL_HEAT_SOMMER"]);
+        private RenderFragment ElHeatTextA => text => text.AddContent(0, (string)Loc["OPT_EL_HEAT_ALTID"]);
+        private RenderFragment PipesTitle => text => text.AddContent(0, (string)Loc["SECTION_DHW_TANK_PIPES"]);
+
         private RenderFragment TankSolarField(DhwTankWrapper tank) =>
             HelpField("FIELD_DHW_SOLAR",
                 CheckInput("FIELD_DHW_SOLAR", () => tank.SolarHeat, v => tank.SolarHeat = v));
@@ -166,13 +170,24 @@ namespace BeComponents.Pages
         /// The header row holds the title, then a spacer that pushes the add button to the right
         /// edge.
         /// </summary>
-        private RenderFragment TankPipesSection(DhwTankWrapper tank) => builder =>
+        private RenderFragment TankPipesSection(DhwTankWrapper tank) =>
+            PipesSection(tank, PipesTitle, tank.Pipes, () => AddTankPipe(tank));
+
+        /// <summary>
+        /// The pump's own pipes, in the same table as the tank's pipes.
+        /// </summary>
+        private RenderFragment TankPumpDetails(DhwTankWrapper tank) =>
+            PipesSection(tank, PumpPipesTitle, tank.Pump!.Pipes, () => AddPumpPipe(tank));
+
+        private RenderFragment PumpPipesTitle => text => text.AddContent(0, (string)Loc["SECTION_DHW_PUMP_PIPES"]);
+
+        private RenderFragment PipesSection(DhwTankWrapper tank, RenderFragment title, IReadOnlyList<DhwPipeWrapper> pipes, Action add) => builder =>
         {
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "d-flex align-center mb-2");
             builder.OpenComponent<MudText>(2);
             builder.AddComponentParameter(3, "Typo", Typo.subtitle2);
-            builder.AddAttribute(4, "ChildContent", (RenderFragment)PipesTitle);
+            builder.AddAttribute(4, "ChildContent", title);
             builder.CloseComponent();
             builder.OpenComponent<MudSpacer>(5);
             builder.CloseComponent();
@@ -182,22 +197,22 @@ namespace BeComponents.Pages
             builder.AddComponentParameter(9, "Size", Size.Small);
             // The lambda captures this tank, so with several tanks each button adds a pipe to its
             // own tank.
-            builder.AddComponentParameter(10, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => AddTankPipe(tank)));
+            builder.AddComponentParameter(10, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, add));
             builder.CloseComponent();
             builder.CloseElement();
 
             builder.OpenComponent<MudDataGrid<DhwPipeWrapper>>(11);
             builder.AddComponentParameter(12, "Striped", true);
-            // The grid shows tank.Pipes as it is at render time. A pipe added to it appears on the
+            // The grid shows the list as it is at render time. A pipe added to it appears on the
             // render that follows the click.
-            builder.AddComponentParameter(13, "Items", tank.Pipes);
+            builder.AddComponentParameter(13, "Items", pipes);
             builder.AddComponentParameter(14, "Dense", true);
             builder.AddComponentParameter(15, "Hover", true);
             builder.AddComponentParameter(16, "Bordered", true);
             builder.AddComponentParameter(17, "Elevation", 0);
             builder.AddComponentParameter(18, "Class", "be-table-grid be-rot-head be-rot-head-sm be-rot-head-eq");
             builder.AddComponentParameter(19, "ColumnResizeMode", ResizeMode.Container);
-            builder.AddAttribute(20, "Columns", TankPipeColumns(tank));
+            builder.AddAttribute(20, "Columns", PipeColumns(tank));
             builder.CloseComponent();
         };
     }

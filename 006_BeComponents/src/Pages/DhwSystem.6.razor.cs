@@ -12,7 +12,6 @@ using System;
 
 namespace BeComponents.Pages
 {
-    [Route("/brugsvand")]
     public partial class DhwSystem : BePageBase
     {
         /// <summary>
@@ -69,6 +68,27 @@ namespace BeComponents.Pages
                 (RenderFragment<CellContext<DhwPipeWrapper>>)(context => PipeActionsCell(tank, context)));
             builder.CloseComponent();
         };
+
+        /// <summary>
+        /// One table serves the tank's pipes and its pump's pipes, so the row's list says which one
+        /// to delete it from.
+        /// </summary>
+        private RenderFragment PipeActionsCell(DhwTankWrapper tank, CellContext<DhwPipeWrapper> context) => builder =>
+        {
+            builder.OpenComponent<MudIconButton>(0);
+            builder.AddComponentParameter(1, "Icon", TrashIcon);
+            builder.AddComponentParameter(2, "Color", Color.Error);
+            builder.AddComponentParameter(3, "Size", Size.Small);
+            builder.AddComponentParameter(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+            {
+                if (tank.Pipes.Contains(context.Item)) DeleteTankPipe(tank, context.Item);
+                else DeletePumpPipe(tank, context.Item);
+            }));
+            builder.CloseComponent();
+        };
+
+        private RenderFragment PumpTitle => text => text.AddContent(0, (string)Loc["SECTION_DHW_CIRC_PUMP"]);
+        private RenderFragment AddPumpLabel => text => text.AddContent(0, (string)Loc["BTN_ADD_DHW_PUMP"]);
 
         /// <summary>
         /// Circulation pump section of a tank.
