@@ -508,10 +508,10 @@ public class Compare : ComponentBase, IDisposable
 
         if (_modelRows.Count == 0) return;
 
-        // Materialized once per render. With the switch on, Equal rows are hidden, while the
+        // Materialized once per render. With the switch on, Match rows are hidden, while the
         // summary counts below still use all rows.
         var visible = (_showOnlyModelDiffs
-            ? _modelRows.Where(r => r.Status != DiffStatus.Equal)
+            ? _modelRows.Where(r => r.Status != DiffStatus.Match)
             : _modelRows).ToList();
 
         builder.OpenComponent<MudText>(353);
@@ -520,18 +520,18 @@ public class Compare : ComponentBase, IDisposable
         builder.AddComponentParameter(356, "Class", "mb-2");
         builder.AddAttribute(357, "ChildContent", (RenderFragment)(b =>
         {
-            // IsDiff and ExcelOnly are counted separately here, so the two numbers need not add up
+            // IsDiff and Missing are counted separately here, so the two numbers need not add up
             // to the rows shown.
             b.AddContent(358, _modelRows.Count(r => r.IsDiff));
             b.AddMarkupContent(359, " forskelle · ");
-            b.AddContent(360, _modelRows.Count(r => r.Status == DiffStatus.ExcelOnly));
+            b.AddContent(360, _modelRows.Count(r => r.Status == DiffStatus.Missing));
             b.AddMarkupContent(361, " mangler · af ");
             b.AddContent(362, _modelRows.Count);
             b.AddMarkupContent(363, " felter");
         }));
         builder.CloseComponent();
 
-        // The all-match notice depends on IsDiff only, so it can appear while ExcelOnly rows are
+        // The all-match notice depends on IsDiff only, so it can appear while Missing rows are
         // listed.
         if (!_modelRows.Any(r => r.IsDiff))
         {
@@ -591,8 +591,8 @@ public class Compare : ComponentBase, IDisposable
             r.OpenComponent<MudTd>(467);
             r.AddAttribute(468, "ChildContent", (RenderFragment)(c =>
             {
-                // Only ModelOnly rows get the apply button. Other statuses leave the cell empty.
-                if (context.Status != DiffStatus.ModelOnly) return;
+                // Only Diff rows get the apply button. Other statuses leave the cell empty.
+                if (context.Status != DiffStatus.Diff) return;
                 c.OpenComponent<MudTooltip>(469);
                 c.AddComponentParameter(470, "Text", Loc["TOOLTIP_SET_MODEL_FROM_EXCEL"].Value);
                 c.AddAttribute(471, "ChildContent", (RenderFragment)(t =>
@@ -600,7 +600,7 @@ public class Compare : ComponentBase, IDisposable
                     t.OpenComponent<MudIconButton>(472);
                     t.AddComponentParameter(473, "Icon", IconArrowLeft);
                     t.AddComponentParameter(474, "Size", Size.Small);
-                    // A row can be ModelOnly yet have no apply action. The button is then shown
+                    // A row can be Diff yet have no apply action. The button is then shown
                     // but disabled.
                     t.AddComponentParameter(475, "Disabled", context.ApplyToModel is null);
                     t.AddComponentParameter(476, "OnClick",
@@ -1081,32 +1081,32 @@ public class Compare : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Colour for each model-diff status. Only ModelOnly is red, matching the rows where an apply
+    /// Colour for each model-diff status. Only Diff is red, matching the rows where an apply
     /// action is offered.
     /// </summary>
     private static Color ModelStatusColor(DiffStatus s) => s switch
     {
-        DiffStatus.Equal       => Color.Success,
-        DiffStatus.ModelOnly   => Color.Error,
-        DiffStatus.ExcelOnly   => Color.Default,
+        DiffStatus.Match   => Color.Success,
+        DiffStatus.Diff    => Color.Error,
+        DiffStatus.Missing => Color.Default,
         _ => Color.Default
     };
 
     /// <summary>
-    /// ModelOnly first, so the rows that can be applied sort to the top. Unknown statuses sort
+    /// Diff first, so the rows that can be applied sort to the top. Unknown statuses sort
     /// last.
     /// </summary>
     private static int ModelStatusOrder(DiffStatus s) => s switch
     {
-        DiffStatus.ModelOnly   => 0,
-        DiffStatus.ExcelOnly   => 1,
-        DiffStatus.Equal       => 2,
+        DiffStatus.Diff    => 0,
+        DiffStatus.Missing => 1,
+        DiffStatus.Match   => 2,
         _ => 3
     };
 
     private static string ModelDiffStyle(DiffStatus s) => s switch
     {
-        DiffStatus.ModelOnly => "color:var(--mud-palette-error);font-weight:600",
+        DiffStatus.Diff => "color:var(--mud-palette-error);font-weight:600",
         _ => ""
     };
 

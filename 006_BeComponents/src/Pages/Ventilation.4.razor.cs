@@ -16,7 +16,6 @@ namespace BeComponents.Pages;
 /// Ventilation page. It has a general view of the building's ventilation and a per-zone table view that edits the
 /// ventilation zones in blocks of up to 12 rows.
 /// </summary>
-[Route("/ventilation")]
 public partial class Ventilation : BePageBase
 {
     [Inject] private BuildingValidationService Validation { get; set; } = default!;
