@@ -71,11 +71,11 @@ static unsigned char *answer(const char *model, unsigned char *mem, int *max, in
     fputs("\">\n", f);
     if (vent == NULL || memchr(vent, '#', vent_len) == NULL)
     {
-        /* The building refers to no ventilation zone. */
-        fputs("  <diagnostics>\n    <error code=\"E001\">", f);
+        /* The building refers to no ventilation zone: diagnostic as BeCalcResult.TryReadDiagnostic reads it. */
+        fputs("  <diagnostic code=\"E001\">", f);
         fputs(lang == 1 ? "The building has no ventilation zone."
                         : "Bygningen har ingen ventilationszone.", f);
-        fputs("</error>\n  </diagnostics>\n", f);
+        fputs("</diagnostic>\n", f);
     }
     else
     {
