@@ -182,10 +182,10 @@ public sealed class MauiLicenseService : ILicenseService
         var dateValid = expiry is null || expiry.Value >= DateOnly.FromDateTime(DateTime.Today);
         var passwordValid = Be06LicenseValidator.Verify(
             _settings.LicenseKey, _settings.LicenseCompany, _settings.LicensePassword, c.ExpireDateRaw);
-        // A stale fallback entry that fails validation is marked Cached, not Invalid.
+        // A stale fallback entry that fails validation is marked CachedInvalid, not Invalid.
         var status = c.IsValid && dateValid && passwordValid
-            ? (fromFallback ? LicenseStatus.CachedFallback : LicenseStatus.Valid)
-            : (fromFallback ? LicenseStatus.Cached : LicenseStatus.Invalid);
+            ? (fromFallback ? LicenseStatus.CachedValid : LicenseStatus.Valid)
+            : (fromFallback ? LicenseStatus.CachedInvalid : LicenseStatus.Invalid);
         SetState(status, c.Company, expiry);
     }
 

@@ -27,11 +27,11 @@ namespace BeComponents.Components
                 __builder2.AddMarkupContent(7, "\r\n\r\n\t\t");
                 // Each field binds to a private copy, so edits stay local until Save and Cancel
                 // leaves the caller's values untouched.
-                __Blazor.BeComponents.Components.LicenseInfoDialog.TypeInference.CreateMudTextField_0<System.String>(__builder2, 8, 9, Loc["FIELD_LICENSE_KEY"], 10, true, 11, global::MudBlazor.Variant.Filled, 12, true, 13, global::MudBlazor.Margin.Dense, 14, Loc["FIELD_LICENSE_KEY_HINT"], 15, "mb-2", 16, _licenseKey, 17, EventCallback.Factory.Create<System.String>(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => _licenseKey = __value, _licenseKey)));
+                TextField(__builder2, 8, Loc["FIELD_LICENSE_KEY"], Loc["FIELD_LICENSE_KEY_HINT"], "mb-2", _licenseKey, __value => _licenseKey = __value);
                 __builder2.AddMarkupContent(18, "\r\n\r\n\t\t");
-                __Blazor.BeComponents.Components.LicenseInfoDialog.TypeInference.CreateMudTextField_1<System.String>(__builder2, 19, 20, Loc["FIELD_LICENSE_COMPANY"], 21, true, 22, global::MudBlazor.Variant.Filled, 23, true, 24, global::MudBlazor.Margin.Dense, 25, "mb-2", 26, _company, 27, EventCallback.Factory.Create<System.String>(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => _company = __value, _company)));
+                TextField(__builder2, 19, Loc["FIELD_LICENSE_COMPANY"], null, "mb-2", _company, __value => _company = __value);
                 __builder2.AddMarkupContent(28, "\r\n\r\n\t\t");
-                __Blazor.BeComponents.Components.LicenseInfoDialog.TypeInference.CreateMudTextField_2<System.String>(__builder2, 29, 30, Loc["FIELD_LICENSE_PASSWORD"], 31, true, 32, global::MudBlazor.Variant.Filled, 33, true, 34, global::MudBlazor.Margin.Dense, 35, _password, 36, EventCallback.Factory.Create<System.String>(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => _password = __value, _password)));
+                TextField(__builder2, 29, Loc["FIELD_LICENSE_PASSWORD"], null, null, _password, __value => _password = __value);
             }
             ));
             __builder.AddAttribute(37, "DialogActions", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
@@ -63,6 +63,26 @@ namespace BeComponents.Components
             }
             ));
             __builder.CloseComponent();
+        }
+        /// <summary>
+        /// One text field of the dialog, in a region of its own so the three share inner sequence
+        /// numbers.
+        /// </summary>
+        private void TextField(RenderTreeBuilder b, int seq, string label, string? helperText, string? cssClass, string value, Action<string> setValue)
+        {
+            b.OpenRegion(seq);
+            b.OpenComponent<global::MudBlazor.MudTextField<string>>(0);
+            b.AddComponentParameter(1, "Label", label);
+            b.AddComponentParameter(2, "Immediate", true);
+            b.AddComponentParameter(3, "Variant", global::MudBlazor.Variant.Filled);
+            b.AddComponentParameter(4, "FullWidth", true);
+            b.AddComponentParameter(5, "Margin", global::MudBlazor.Margin.Dense);
+            if (helperText is not null) b.AddComponentParameter(6, "HelperText", helperText);
+            if (cssClass is not null) b.AddComponentParameter(7, "Class", cssClass);
+            b.AddComponentParameter(8, "Value", value);
+            b.AddComponentParameter(9, "ValueChanged", EventCallback.Factory.Create(this, setValue));
+            b.CloseComponent();
+            b.CloseRegion();
         }
         [Microsoft.AspNetCore.Components.CascadingParameter]
         MudBlazor.IMudDialogInstance MudDialog { get; set; } = null!;

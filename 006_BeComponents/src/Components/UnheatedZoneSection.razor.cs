@@ -1,11 +1,8 @@
 using BeComponents;
 using BeComponents.Components;
-using BeComponents.Resources;
 using BeComponents.Services;
 using BeLocalize;
 using FenbeVan;
-using FenbeVan.Client;
-using FenbeVan.Local;
 using FenbeVan.Model;
 using FenbeVan.Validation;
 using Microsoft.AspNetCore.Components;

@@ -27,8 +27,8 @@ public partial class Boiler : BePageBase
     private static readonly IPageOwnership _ownershipStatic =
         new SimplePageOwnership(
             "Boiler",
-            ownedCodes: ["BOILER"],
-            ownedFields:
+            elementTypes: ["BOILER"],
+            parentRefs:
             [
                 ("HEATING_SYSTEMS", "has_boiler"),
             ]);

@@ -1,11 +1,5 @@
-using Be.Calc;
-using Be.Calc.DomainServices.HeatLoadService.LoadCalcActions;
-using Be.Calc.Dto;
-using Be.Calc.Water;
 using BeComponents.Components;
-using BeComponents.Models;
 using BeComponents.Services;
-using BuildHelp.Ui.Help;
 using FenbeVan.Model;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -17,8 +17,8 @@ public partial class DhwSystem : BePageBase
     /// </summary>
     private static readonly IPageOwnership _ownershipStatic = new SimplePageOwnership(
         pageId: "DhwSystem",
-        fields: new[] { "DHW_SYSTEM", "DHW_TANK", "DHW_PIPE", "DHW_PUMP_CIRC", "HEATER_EL", "HEATER_GAS" },
-        flagsOwned: new[]
+        elementTypes: new[] { "DHW_SYSTEM", "DHW_TANK", "DHW_PIPE", "DHW_PUMP_CIRC", "HEATER_EL", "HEATER_GAS" },
+        parentRefs: new[]
         {
             (FlagHeader: "BUILDING", FlagKey: "has_dhw_system"),
             (FlagHeader: "BUILDING", FlagKey: "has_el_heater"),

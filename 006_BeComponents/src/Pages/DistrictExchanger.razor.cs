@@ -342,6 +342,6 @@ public class DistrictExchanger : BePageBase
     /// </summary>
     private static readonly IPageOwnership _ownershipStatic = new SimplePageOwnership(
         pageId: "DistrictExchanger",
-        ownedKeys: new[] { "D_H_EXCH" },
-        sharedKeys: new[] { ("DHW_SYSTEM", "has_exch") });
+        elementTypes: new[] { "D_H_EXCH" },
+        parentRefs: new[] { ("DHW_SYSTEM", "has_exch") });
 }

@@ -43,9 +43,9 @@ public partial class HeatPump : BePageBase
     /// VP_COMP for the component temperature differences.
     /// </summary>
     private static readonly IPageOwnership _ownershipStatic = new SimplePageOwnership(
-        PageId: "HeatPump",
-        Owns: ["HEAT_PUMP", "VP_COMP"],
-        References: [("HEATING_SYSTEMS", "has_heat_pump")]);
+        pageId: "HeatPump",
+        elementTypes: ["HEAT_PUMP", "VP_COMP"],
+        parentRefs: [("HEATING_SYSTEMS", "has_heat_pump")]);
 
     protected override string PageId => "HeatPump";
     protected override IPageOwnership Ownership => _ownershipStatic;

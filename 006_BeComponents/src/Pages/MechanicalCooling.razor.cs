@@ -28,12 +28,12 @@ public class MechanicalCooling : BePageBase
     private static readonly IPageOwnership _ownershipStatic =
         new SimplePageOwnership(
             pageId: "MechanicalCooling",
-            aggregateCollectionNames: new[] { "COOLING" },
+            elementTypes: new[] { "COOLING" },
             // COOLING is gated by the building flag alone.
-            aggregateGates: new[] {
+            parentRefs: new[] {
                 ("BUILDING", "has_cooling"),
             },
-            twinForwardDependencyResolver: null);
+            getReferencedUids: null);
 
     private const string UndoIcon = "<g transform=\"scale(0.09375)\"><path d=\"M224,128a96,96,0,0,1-94.71,96H128A95.38,95.38,0,0,1,62.1,197.8a8,8,0,0,1,11-11.63A80,80,0,1,0,71.43,71.39a3.07,3.07,0,0,1-.26.25L44.59,96H72a8,8,0,0,1,0,16H24a8,8,0,0,1-8-8V56a8,8,0,0,1,16,0V85.8L60.25,60A96,96,0,0,1,224,128Z\"/></g>";
     private const string RedoIcon = "<g transform=\"scale(0.09375)\"><path d=\"M240,56v48a8,8,0,0,1-8,8H184a8,8,0,0,1,0-16H211.4L184.81,71.64l-.25-.24a80,80,0,1,0-1.67,114.78,8,8,0,0,1,11,11.63A95.44,95.44,0,0,1,128,224h-1.32A96,96,0,1,1,195.75,60L224,85.8V56a8,8,0,1,1,16,0Z\"/></g>";

@@ -30,9 +30,9 @@ namespace BeComponents.Pages
         private static readonly IPageOwnership _ownershipStatic =
             new SimplePageOwnership(
                 pageId: "PvPanel",
-                secondaryKeys: new[] { "PV_CELL" },
-                toggles: new[] { ("HEATING_SYSTEMS", "has_pv") },
-                enterModes: null);
+                elementTypes: new[] { "PV_CELL" },
+                parentRefs: new[] { ("HEATING_SYSTEMS", "has_pv") },
+                getReferencedUids: null);
 
         protected override IPageOwnership Ownership => _ownershipStatic;
 

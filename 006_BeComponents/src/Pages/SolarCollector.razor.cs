@@ -7,8 +7,6 @@ using BeLocalize;
 using BeComponents.Components;
 using BeComponents.Services;
 using BeDoc;
-using BeComponents.Facades;
-using BuildHelp;
 
 
 namespace BeComponents.Pages

@@ -43,8 +43,8 @@ public class SummerComfort : BePageBase
     /// </summary>
     private static readonly IPageOwnership _ownershipStatic = new SimplePageOwnership(
         pageId:         "SummerComfort",
-        claimedWrappers: ["HEATED_ROOM"],
-        definingParticipants: [("BUILDING", "has_heated_room")]);
+        elementTypes: ["HEATED_ROOM"],
+        parentRefs: [("BUILDING", "has_heated_room")]);
 
     private const string UndoIcon =
         "<g transform=\"scale(0.09375)\"><path d=\"M224,128a96,96,0,0,1-94.71,96H128A95.38,95.38,0,0,1,62.1,197.8a8,8,0,0,1,11-11.63A80,80,0,1,0,71.43,71.39a3.07,3.07,0,0,1-.26.25L44.59,96H72a8,8,0,0,1,0,16H24a8,8,0,0,1-8-8V56a8,8,0,0,1,16,0V85.8L60.25,60A96,96,0,0,1,224,128Z\"/></g>";

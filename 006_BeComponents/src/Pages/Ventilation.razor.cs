@@ -1,10 +1,6 @@
 using BeComponents.Components;
-using BeComponents.Partial;
-using BeComponents.Partial.Project;
-using FenbeVan.ConcreteClass;
 using FenbeVan.Model;
 using BeDoc;
-using BuildHelp.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -14,7 +10,6 @@ using MudBlazor.Interfaces;
 using MudBlazor.Utilities;
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
-using BeComponents.Partial.DataSetHelper;
 
 namespace BeComponents.Pages;
 

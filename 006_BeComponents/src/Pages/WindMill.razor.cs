@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.Json;
 using BeComponents.Components;
 using BeComponents.Services;
-using BeComponents.Validation;
 using FenbeVan;
 using FenbeVan.Model;
 using FenbeVan.Validation;

@@ -18,7 +18,9 @@ public enum LicenseStatus
     /// <summary>No network — showing last cached result (invalid).</summary>
     CachedInvalid,
     /// <summary>No license key is configured; app is running as fully licensed.</summary>
-    NoKey
+    NoKey,
+    /// <summary>The check could not reach the server, and no cache or licence file stood in.</summary>
+    Unreachable
 }
 
 /// <summary>

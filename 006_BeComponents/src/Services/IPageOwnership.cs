@@ -15,16 +15,16 @@ public interface IPageOwnership
     /// CompareService dispatcher.</summary>
     string PageId { get; }
 
-    /// <summary>Returns the page's flat element list (sorted by RefNo), its
-    /// table elements, plus the list of parent refs that the Be05Model
-    /// addresses on this page.</summary>
-    (List<(string RefNo, string Value)> Elements,
-     Dictionary<string, string> TableElements,
-     List<string> ParentRefs) Capture(Be05Model model);
+    /// <summary>Returns the page's elements as (type, XML) snapshots, the
+    /// contents of the parent fields the page owns, plus the UIDs its elements
+    /// refer to.</summary>
+    (List<(string Type, string Xml)> elements,
+     Dictionary<string, string> parentRefs,
+     List<string> referencedUids) Capture(Be05Model model);
 
     /// <summary>Applies a previously-captured set of values back into the
     /// Be05Model.</summary>
     void Apply(Be05Model model,
-               List<(string RefNo, string Value)> elements,
+               List<(string Type, string Xml)> elements,
                Dictionary<string, string> parentRefs);
 }

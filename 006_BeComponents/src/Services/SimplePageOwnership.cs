@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.Linq;
 using FenbeVan.Model;
-using BeComponents.Stammdaten;
 
 namespace BeComponents.Services;
 

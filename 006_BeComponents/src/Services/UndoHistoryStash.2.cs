@@ -73,7 +73,7 @@ public sealed class UndoHistoryStash
             NewValue = s.NewValue,
             Timestamp = s.Timestamp,
             Elements = s.ElementSnapshots
-                .Select(x => new ElementDto { ElementType = x.ElementType, Xml = x.Xml })
+                .Select(x => new ElementDto { ElementType = x.Type, Xml = x.Xml })
                 .ToList(),
             ParentRefs = new Dictionary<string, string>(s.ParentRefSnapshots),
             ReferencedUids = [..s.ReferencedUids],
