@@ -36,7 +36,7 @@ static const char *child_text(const char *p, const char *end, const char *name, 
     if (tag == NULL || (text = strchr(tag, '>')) == NULL || text >= end)
         return NULL;
     if (text[-1] == '/') { *len = 0; return text; } /* <name/> */
-    if ((close = strstr(++text, "</")) == NULL || close > end)
+    if ((close = strstr(++text, "</")) == NULL || close >= end)
         return NULL;
     *len = (size_t)(close - text);
     return text;
