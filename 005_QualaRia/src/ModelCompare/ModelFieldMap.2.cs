@@ -257,7 +257,7 @@ public static partial class ModelFieldMap
             {
                 Label = "Styring (U/M/A/K)", Kind = FieldKind.Text, Sheet = "Intern", EmptyIsBlank = includeBlanks,
                 Cell = i => $"{C(firstCol, 4)}{32 + i}",
-                Get = v => light(v).Control ?? "", Canon = DotCode, Set = (v, s) => light(v).Control = s
+                Get = v => light(v).ControlType, Canon = DotCode, Set = (v, s) => light(v).ControlType = s
             },
             Num("Benyttelsesfaktor (Fo)", 5, 2, l => l.OccupancyFactor, (l, d) => l.OccupancyFactor = d),
             Num("Arbejdsbelysning (W/m²)", 6, 2, l => l.TaskLighting, (l, d) => l.TaskLighting = d),

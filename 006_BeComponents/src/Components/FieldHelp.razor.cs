@@ -1,5 +1,5 @@
 using BeComponents.Services;
-using FenbeVan.Validation.BuildingLimits;
+using static FenbeVan.Validation.BuildingLimits;
 using BeLocalize;
 using BuildHelp.Ui;
 using Microsoft.AspNetCore.Components;
