@@ -128,9 +128,14 @@ public sealed class Be05Model
         return new(XDocument.Load(s));
     }
 
-    /// <summary>Browser upload streams allow only asynchronous reads.</summary>
-    public static async Task<Be05Model> LoadFromStreamAsync(Stream s) =>
-        new(await XDocument.LoadAsync(s, LoadOptions.None, CancellationToken.None));
+    /// <summary>Browser upload streams allow only asynchronous reads, so the bytes are copied first.</summary>
+    public static async Task<Be05Model> LoadFromStreamAsync(Stream s)
+    {
+        var ms = new MemoryStream();
+        await s.CopyToAsync(ms);
+        ms.Position = 0;
+        return new(XDocument.Load(ms));
+    }
 
     /// <summary>ISO-8859-1 bytes with their declaration, stamped with EngineVersion.</summary>
     public byte[] ToXmlBytes()
