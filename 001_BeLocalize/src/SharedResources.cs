@@ -12,4 +12,9 @@ public sealed class SharedResources
     // ---------- constructors ----------
 
     public SharedResources() { }
+
+    // ---------- keys read by name (nameof) ----------
+
+    public const string BTN_ADD_WIND_MILL = nameof(BTN_ADD_WIND_MILL);
+    public const string BTN_DELETE_WIND_MILL = nameof(BTN_DELETE_WIND_MILL);
 }
