@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FenbeVan.Model;
-using static QualaRia.ModelCompare.ModelDeltaReport;
 using static QualaRia.ModelCompare.ModelFieldMap;
 
 namespace QualaRia.ModelCompare;
@@ -257,7 +256,9 @@ public static partial class ModelFieldMap
             {
                 Label = "Styring (U/M/A/K)", Kind = FieldKind.Text, Sheet = "Intern", EmptyIsBlank = includeBlanks,
                 Cell = i => $"{C(firstCol, 4)}{32 + i}",
-                Get = v => light(v).ControlType, Canon = DotCode, Set = (v, s) => light(v).ControlType = s
+                Get = v => light(v).ControlType, Canon = DotCode,
+                // The model keeps the control as a dot-code (".U."); the sheet holds the letter.
+                Set = (v, s) => light(v).ControlType = "." + s.Trim().ToUpperInvariant() + "."
             },
             Num("Benyttelsesfaktor (Fo)", 5, 2, l => l.OccupancyFactor, (l, d) => l.OccupancyFactor = d),
             Num("Arbejdsbelysning (W/m²)", 6, 2, l => l.TaskLighting, (l, d) => l.TaskLighting = d),

@@ -8,6 +8,8 @@ namespace QualaRia.ModelCompare;
 /// <summary>Estabilishes mapping between model fields and spreadsheet cells.</summary>
 public static partial class ModelFieldMap
 {
+    // Left out: rival copies of helpers that ModelFieldMap.cs has in the model's dot-codes, in a code space used nowhere else.
+#if KEEP_OUT_DUPLICATE
     /// <summary>
     /// A letter outside A to E is kept as given, so a full mode name survives a write.
     /// </summary>
@@ -188,6 +190,7 @@ public static partial class ModelFieldMap
             _ => "",
         };
     }
+#endif
 
     // Distribution pumps
 
@@ -327,14 +330,14 @@ public static partial class ModelFieldMap
     static string NormalizeModelF40(string s) => s.Trim().ToUpperInvariant();
 
     static string HeatPump1ModeCell(int i) => "F41";
-    static string GetHeatPump1Mode(Be05Model m) => HpModeCodeAt(m, 1);
+    static string GetHeatPump1Mode(Be05Model m) => HpModeCodeAt(m, 0);
     /// <summary>
     /// This is normalised the same way as F39/F40, so a letter in any case matches.
     /// </summary>
     static string NormalizeHeatPump1Mode(string s) => s.Trim().ToUpperInvariant();
 
     static string HeatPump2ModeCell(int i) => "F42";
-    static string GetHeatPump2Mode(Be05Model m) => HpModeCodeAt(m, 2);
+    static string GetHeatPump2Mode(Be05Model m) => HpModeCodeAt(m, 1);
     static string NormalizeHeatPump2Mode(string s) => s.Trim().ToUpperInvariant();
 
     // Windows

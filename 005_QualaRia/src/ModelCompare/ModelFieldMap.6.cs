@@ -31,8 +31,8 @@ public static partial class ModelFieldMap
     // ------- Cirkulationspumpe -------------------------------------------------
     private static EntitySpec DhwPumpSpec(string t) => new EntitySpec<DhwPumpWrapper>
     {
-        Rows = m => m.DhwSystem?.Tanks.FirstOrDefault()?.Pump is { } p ? [p] : [],
-        ItemName = (_, _) => "",
+        Group = "Cirkulationspumpe", Items = m => m.DhwSystem?.Tanks.FirstOrDefault()?.Pump is { } p ? [p] : [],
+        Name = (_, _) => "",
         Fields =
         [
             new() { Label = "Varmtvandscirk. Pumpeeffekt", Sheet = t, Cell = _ => "C92", Decimals = 1,
@@ -47,8 +47,8 @@ public static partial class ModelFieldMap
     // ------- Rørsystem: rows 104+ ----------------------------------------------
     private static EntitySpec DhwPipeSpec(string t) => new EntitySpec<DhwPipeWrapper>
     {
-        Rows = m => m.DhwSystem?.Tanks.FirstOrDefault()?.Pump?.Pipes ?? [],
-        ItemName = (p, _) => p.Name,
+        Group = "Rørsystem", Items = m => m.DhwSystem?.Tanks.FirstOrDefault()?.Pump?.Pipes ?? [],
+        Name = (p, _) => p.Name,
         Fields =
         [
             new() { Label = "pipe <navn>", Sheet = t, Cell = i => $"B{104+i}",
@@ -65,8 +65,8 @@ public static partial class ModelFieldMap
     // ------- Varmeanlæg: VARMELEGEME + GAS -------------------------------------
     private static EntitySpec HeaterElSpec(string t) => new EntitySpec<HeaterElWrapper>
     {
-        Rows = m => m.HeaterEl is { } h ? [h] : [],
-        ItemName = (_, _) => "",
+        Group = "Varmelegeme", Items = m => m.HeaterEl is { } h ? [h] : [],
+        Name = (_, _) => "",
         Fields =
         [
             new() { Label = "Elv.barmek. andel", Sheet = t, Cell = _ => "C131", Decimals = 2,
@@ -84,8 +84,8 @@ public static partial class ModelFieldMap
     /// </summary>
     private static EntitySpec HeaterGasSpec(string t) => new EntitySpec<HeaterGasWrapper>
     {
-        Rows = m => m.HeaterGas is { } h ? [h] : [],
-        ItemName = (_, _) => "",
+        Group = "Gasvarmeanlæg", Items = m => m.HeaterGas is { } h ? [h] : [],
+        Name = (_, _) => "",
         Fields =
         [
             new() { Label = "Gasvarmeanl. andel", Sheet = t, Cell = _ => "C138", Decimals = 2,
@@ -106,8 +106,8 @@ public static partial class ModelFieldMap
     // ------- Batteri -----------------------------------------------------------
     private static EntitySpec BatterySpec(string t) => new EntitySpec<BatteryWrapper>
     {
-        Rows = m => m.Building is { Battery: true } && m.Battery is { } b ? [b] : [],
-        ItemName = (_, _) => "",
+        Group = "Batteri", Items = m => m.Building is { Battery: true } && m.Battery is { } b ? [b] : [],
+        Name = (_, _) => "",
         Fields =
         [
             new() { Label = "Batterikapacitet", Sheet = t, Cell = _ => "AC234", Decimals = 1,
@@ -115,6 +115,8 @@ public static partial class ModelFieldMap
         ],
     };
 
+    // Left out: zone, usage and lighting specs that compete with ModelFieldMap.2.cs's fuller InternSpecsOld/New and LightFields.
+#if KEEP_OUT_DUPLICATE
     // ------- Zoner: rows 6+ ----------------------------------------------------
     private static EntitySpec ZoneSpec(string t) => new EntitySpec<ZoneRow>
     {
@@ -212,4 +214,5 @@ public static partial class ModelFieldMap
                     Set = (z, s) => { if (light(z) is { } l) l.ControlType = "." + s.Trim().ToUpperInvariant() + "."; } },
         ];
     }
+#endif
 }

@@ -1,8 +1,6 @@
 using System.Globalization;
 using FenbeVan;
-using FenbeVan.Be05Calculation;
 using FenbeVan.Model;
-using Category = QualaRia.ModelCompare.EntitySpec.Category;
 
 namespace QualaRia.ModelCompare;
 
@@ -18,6 +16,8 @@ public static partial class ModelFieldMap
     /// </summary>
     private static double D(string s) =>
         double.Parse(s.Trim().Replace(",", "."), NumberStyles.Any, Inv);
+    /// <summary>The column <paramref name="offset"/> places right of a one-letter column: C("C", 4) is "G".</summary>
+    private static string C(string col, int offset) => ((char)(col[0] + offset)).ToString();
 
     private static string SupplyCanon(string s)
     {
@@ -215,6 +215,26 @@ public static partial class ModelFieldMap
             return specs;
         }
     }
+
+    /// <summary>
+    /// The specs of every kept part for one layout. The hot-water, heater and battery cells sit on
+    /// the main sheet "Hoved", where the heat-pump components (ModelFieldMap.3.cs) also sit.
+    /// </summary>
+    private static IReadOnlyList<EntitySpec> Build(BeLayout layout) =>
+    [
+        VentSpec(layout),
+        .. InternSpecs(layout),
+        new EntitySpec<DhwTankWrapper>
+        {
+            Group = "VBV-beholder", Items = m => m.DhwSystem?.Tanks.FirstOrDefault() is { } t ? [t] : [],
+            Name = (t, _) => t.Name, Fields = [.. DhwTankFields("Hoved")],
+        },
+        DhwPumpSpec("Hoved"),
+        DhwPipeSpec("Hoved"),
+        HeaterElSpec("Hoved"),
+        HeaterGasSpec("Hoved"),
+        BatterySpec("Hoved"),
+    ];
 
     /// <summary>
     /// Ver2606 is chosen only when cell C31 of sheet "Intern" reads "m²"; anything else, including
