@@ -234,15 +234,16 @@ public static partial class ModelFieldMap
     /// itself. Offsets are added to firstCol via C, so with "C" the control field at offset 4 lands
     /// in column G, and with "D" it lands in H.
     /// </summary>
-    private static List<FieldMap<T>> LightFields<T>(string firstCol, System.Func<T, LightLoadWrapper> light, bool includeBlanks)
+    private static List<FieldMap<T>> LightFields<T>(string firstCol, System.Func<T, LightLoadWrapper?> light, bool includeBlanks)
     {
         // Every numeric lighting field sits on the Intern sheet in the row block starting at 32,
         // so only the column offset, label, decimals and accessors differ between entries.
         FieldMap<T> Num(string label, int idx, int dec, System.Func<LightLoadWrapper, double> get, System.Action<LightLoadWrapper, double> set) =>
             new()
             {
-                Label = label, Sheet = "Intern", Cell = i => $"{C(firstCol, idx)}{32 + i}", Decimals = dec,
-                Get = v => N(get(light(v))), Set = (v, s) => set(light(v), D(s))
+                Label = label, Sheet = "Intern", Cell = i => $"{C(firstCol, idx)}{32 + i}", Decimals = dec, EmptyIsBlank = includeBlanks,
+                // A zone row without lighting (old layout) reads blank and takes no writes.
+                Get = v => light(v) is { } l ? N(get(l)) : "", Set = (v, s) => { if (light(v) is { } l) set(l, D(s)); }
             };
         // The offsets 0 to 9 must stay contiguous and in sheet order; inserting a field means
         // renumbering the later offsets or two fields will share a cell.
@@ -256,9 +257,9 @@ public static partial class ModelFieldMap
             {
                 Label = "Styring (U/M/A/K)", Kind = FieldKind.Text, Sheet = "Intern", EmptyIsBlank = includeBlanks,
                 Cell = i => $"{C(firstCol, 4)}{32 + i}",
-                Get = v => light(v).ControlType, Canon = DotCode,
+                Get = v => light(v)?.ControlType ?? "", Canon = DotCode,
                 // The model keeps the control as a dot-code (".U."); the sheet holds the letter.
-                Set = (v, s) => light(v).ControlType = "." + s.Trim().ToUpperInvariant() + "."
+                Set = (v, s) => { if (light(v) is { } l) l.ControlType = "." + s.Trim().ToUpperInvariant() + "."; }
             },
             Num("Benyttelsesfaktor (Fo)", 5, 2, l => l.OccupancyFactor, (l, d) => l.OccupancyFactor = d),
             Num("Arbejdsbelysning (W/m²)", 6, 2, l => l.TaskLighting, (l, d) => l.TaskLighting = d),
