@@ -72,10 +72,10 @@ static unsigned char *answer(const char *model, unsigned char *mem, int *max, in
     if (vent == NULL || memchr(vent, '#', vent_len) == NULL)
     {
         /* The building refers to no ventilation zone: diagnostic as BeCalcResult.TryReadDiagnostic reads it. */
-        fputs("  <diagnostic code=\"E001\">", f);
+        fputs("  <diagnostics><error code=\"E001\">", f);
         fputs(lang == 1 ? "The building has no ventilation zone."
                         : "Bygningen har ingen ventilationszone.", f);
-        fputs("</diagnostic>\n", f);
+        fputs("</error></diagnostics>\n", f);
     }
     else
     {

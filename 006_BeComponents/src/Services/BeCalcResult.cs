@@ -19,8 +19,9 @@ public sealed class BeCalcResult
     public double HeatedArea { get; init; }
 
     /// <summary>
-    /// The engine reports a blocking input fault as a <c>&lt;diagnostic code="E001"&gt;message&lt;/diagnostic&gt;</c>
-    /// child of the result root. Returns false for a result without one, or for text that is not XML.
+    /// The engine reports a blocking input fault in the shape BeCalc's <c>ModelDiagnostics.BuildDiagnosticsXml</c>
+    /// writes: <c>&lt;diagnostics&gt;&lt;error code="E001"&gt;message&lt;/error&gt;&lt;/diagnostics&gt;</c> under the
+    /// result root. Returns false for a result without one, or for text that is not XML.
     /// </summary>
     public static bool TryReadDiagnostic(string? resXml, out string? code, out string? message)
     {
@@ -28,7 +29,7 @@ public sealed class BeCalcResult
         message = null;
         if (string.IsNullOrWhiteSpace(resXml)) return false;
         XElement? diagnostic;
-        try { diagnostic = XDocument.Parse(resXml).Root?.Element("diagnostic"); }
+        try { diagnostic = XDocument.Parse(resXml).Root?.Element("diagnostics")?.Element("error"); }
         catch (System.Xml.XmlException) { return false; }
         if (diagnostic is null) return false;
         code = diagnostic.Attribute("code")?.Value ?? "";
