@@ -181,7 +181,6 @@ public partial class Ventilation : BePageBase {
             // grid row-block of cards; with 12 zones per chunk and an ItemSize of 320, one virtual
             // item stands for up to 12 cards laid out by the CSS grid below.
             __builder.AddComponentParameter(85, "Items", ChunkZones(zones));
-            __builder.AddComponentParameter(86, "OverscanCount", 60);
             __builder.AddComponentParameter(87, "ItemSize", 320f);
             __builder.AddComponentParameter(88, "ChildContent", (RenderFragment<List<VentilationWrapper>>)((chunk) => (__builder2) => {
                 __builder2.OpenElement(89, "div");
