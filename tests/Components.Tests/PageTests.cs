@@ -1,0 +1,43 @@
+using BeComponents.Pages;
+using Bunit;
+
+namespace Components.Tests;
+
+public class PageTests
+{
+    [Fact]
+    public async Task Dhw_page_adds_a_system_a_tank_with_a_pipe_and_a_heater_and_undoes_the_heater()
+    {
+        await using var ctx = PageHost.Start(out var state);
+        var cut = ctx.Page(typeof(DhwSystem));
+
+        cut.Click(ctx, "BTN_ADD_DHW_SYSTEM");
+        cut.Click(ctx, "BTN_ADD_DHW_TANK");
+        var tank = Assert.Single(state.Model!.DhwSystem!.Tanks);
+        cut.FindAll(".mud-expand-panel-header")[0].Click();
+        cut.ClickBeside(ctx, "SECTION_DHW_TANK_PIPES");
+        Assert.Single(state.Model!.DhwSystem!.Tanks[0].Pipes);
+
+        cut.Click(ctx, "NAV_WATER_HEATERS");
+        cut.Click(ctx, "BTN_ADD_HEATER_EL");
+        Assert.NotNull(state.Model!.HeaterEl);
+        cut.Undo();
+        Assert.Null(state.Model!.HeaterEl);
+    }
+
+    [Fact]
+    public async Task Ventilation_page_in_table_view_lists_adds_deletes_and_undoes_zones()
+    {
+        await using var ctx = PageHost.Start(out var state);
+        var cut = ctx.Page(typeof(Ventilation));
+
+        cut.Find("input.mud-switch-input").Change(true);
+        Assert.Contains("Hele huset", cut.Find("table").TextContent);
+        cut.Click(ctx, "BTN_ADD_VENT_ZONE");
+        Assert.Equal(2, state.Model!.Ventilations.Count);
+        cut.FindAll("button.mud-error-text")[0].Click();
+        Assert.Equal("", Assert.Single(state.Model!.Ventilations).Name);
+        cut.Undo();
+        Assert.Equal(["Hele huset", ""], state.Model!.Ventilations.Select(v => v.Name));
+    }
+}
