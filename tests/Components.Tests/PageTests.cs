@@ -1,5 +1,7 @@
 using BeComponents.Pages;
 using Bunit;
+using ClosedXML.Excel;
+using Microsoft.AspNetCore.Components.Forms;
 
 namespace Components.Tests;
 
@@ -39,5 +41,31 @@ public class PageTests
         Assert.Equal("", Assert.Single(state.Model!.Ventilations).Name);
         cut.Undo();
         Assert.Equal(["Hele huset", ""], state.Model!.Ventilations.Select(v => v.Name));
+    }
+
+    [Fact]
+    public async Task Compare_page_compares_the_model_with_an_input_book_and_takes_a_value_from_it()
+    {
+        await using var ctx = PageHost.Start(out var state);
+        var cut = ctx.Page(typeof(Compare));
+
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Book(("B7", "Hele huset"), ("C7", 150), ("E7", 0.5)), "bog.xlsx"));
+        cut.Click(ctx, "BTN_COMPARE_MODEL");
+        cut.WaitForAssertion(() => cut.Click(ctx, "BTN_COMPARE_MODEL"));
+        var row = cut.WaitForElement("tr:has(button)");
+        Assert.Contains("qvm", row.TextContent);
+        row.QuerySelector("button")!.Click();
+        Assert.Equal(0.5, state.Model!.Ventilations[0].MechVentFlow);
+    }
+
+    // An input book with the given cells on its ventilation sheet.
+    private static byte[] Book(params (string Cell, XLCellValue Value)[] cells)
+    {
+        using var book = new XLWorkbook();
+        var sheet = book.AddWorksheet("Vent");
+        foreach (var (cell, value) in cells) sheet.Cell(cell).Value = value;
+        using var ms = new MemoryStream();
+        book.SaveAs(ms);
+        return ms.ToArray();
     }
 }
