@@ -1,5 +1,6 @@
 using BeComponents.Pages;
 using Bunit;
+using FenbeVan.Model;
 using ClosedXML.Excel;
 using Microsoft.AspNetCore.Components.Forms;
 
@@ -7,6 +8,45 @@ namespace Components.Tests;
 
 public class PageTests
 {
+    public static TheoryData<Type, string, Func<Be05Model, IEnumerable<string>>> DataPages => new()
+    {
+        { typeof(Boiler), "BTN_ADD_BOILER", m => m.Boilers.Select(x => x.Name) },
+        { typeof(BuildingData), "BTN_ADD_COMMENT", m => m.Comments?.Lines.Select(x => x.Text) ?? [] },
+        { typeof(ColdBridges), "BTN_ADD_COLD_BRIDGE", m => m.ColdBridges.Select(x => x.Name) },
+        { typeof(DistrictExchanger), "BTN_ADD_DH_EXCH", m => One(m.DistrictExchanger?.Name) },
+        { typeof(HeatDistribution), "BTN_ADD_HEAT_TUBE", m => m.HeatDistribution?.Tubes.Select(x => x.Name) ?? [] },
+        { typeof(HeatPump), "BTN_ADD_HEAT_PUMP", m => m.HeatPumps.Select(x => x.Name) },
+        { typeof(Lighting), "BTN_ADD_LIGHT_LOAD", m => m.Lighting?.Loads.Select(x => x.Name) ?? [] },
+        { typeof(MechanicalCooling), "BTN_ADD_COOLING", m => One(m.Cooling?.Name) },
+        { typeof(OtherRoomHeating), "BTN_ADD_OTHER_HEATING", m => One(m.OtherHeating?.Name) },
+        { typeof(PvPanel), "BTN_ADD_PV_PANEL", m => m.PvPanels.Select(x => x.Name) },
+        { typeof(Shadows), "BTN_ADD_SHADING", m => m.Shadings.Select(x => x.Name) },
+        { typeof(SolarCollector), "BTN_ADD_SOLAR_COLLECTOR", m => m.SolarCollectors.Select(x => x.Name) },
+        { typeof(SummerComfort), "BTN_ADD_HEATED_ROOM", m => One(m.HeatedRoom?.Name) },
+        { typeof(UnheatedSpaces), "BTN_ADD_UNHEATED", m => m.UnheatedSpaces.Select(x => x.Name) },
+        { typeof(WaterHeaters), "BTN_ADD_HEATER_GAS", m => One(m.HeaterGas?.Name) },
+        { typeof(WindMill), "BTN_ADD_WIND_MILL", m => m.WindMills.Select(x => x.Name) },
+        { typeof(WindowsDoors), "BTN_ADD_WINDOW", m => m.Windows.Select(x => x.Name) },
+    };
+
+    private static IEnumerable<string> One(string? name) => name is null ? [] : [name];
+
+    [Theory, MemberData(nameof(DataPages))]
+    public async Task Data_page_shows_its_items_and_adds_deletes_and_undoes_one(Type page, string addKey, Func<Be05Model, IEnumerable<string>> items)
+    {
+        await using var ctx = PageHost.Start(out var state);
+        var cut = ctx.Page(page);
+        var before = items(state.Model!).ToList();
+        Assert.All(before, name => Assert.Contains(name, cut.Markup));
+
+        cut.Click(ctx, addKey);
+        Assert.Equal(before.Count + 1, items(state.Model!).Count());
+        cut.FindAll("button.mud-error-text").Last().Click();
+        Assert.Equal(before, items(state.Model!));
+        cut.Undo();
+        Assert.Equal(before.Count + 1, items(state.Model!).Count());
+    }
+
     [Fact]
     public async Task Dhw_page_adds_a_system_a_tank_with_a_pipe_and_a_heater_and_undoes_the_heater()
     {

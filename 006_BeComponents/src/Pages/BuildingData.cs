@@ -37,7 +37,7 @@ namespace BeComponents.Pages
         /// A single ownership instance is shared by every instance of this page.
         /// </summary>
         private static readonly IPageOwnership _ownershipStatic =
-            new SimplePageOwnership("BuildingData", [], [], null);
+            new SimplePageOwnership("BuildingData", ["COMMENTS"], [], null);
 
 
         #region Component refs

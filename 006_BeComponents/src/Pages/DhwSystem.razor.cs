@@ -20,7 +20,7 @@ public partial class DhwSystem : BePageBase
         elementTypes: new[] { "DHW_SYSTEM", "DHW_TANK", "DHW_PIPE", "DHW_PUMP_CIRC", "HEATER_EL", "HEATER_GAS" },
         parentRefs: new[]
         {
-            (FlagHeader: "BUILDING", FlagKey: "has_dhw_system"),
+            (FlagHeader: "BUILDING", FlagKey: "has_hot_water"),
             (FlagHeader: "BUILDING", FlagKey: "has_el_heater"),
             (FlagHeader: "BUILDING", FlagKey: "has_gas_heater"),
         });

@@ -337,11 +337,11 @@ public class DistrictExchanger : BePageBase
     }
 
     /// <summary>
-    /// The page owns the D_H_EXCH key and shares only the has_exch column of DHW_SYSTEM, which
-    /// adding or removing the exchanger is expected to touch alongside the owned record.
+    /// The page owns the D_H_EXCH key and shares only the has_d_h_exch ref of HEATING_SYSTEMS, which
+    /// adding or removing the exchanger touches alongside the owned record.
     /// </summary>
     private static readonly IPageOwnership _ownershipStatic = new SimplePageOwnership(
         pageId: "DistrictExchanger",
         elementTypes: new[] { "D_H_EXCH" },
-        parentRefs: new[] { ("DHW_SYSTEM", "has_exch") });
+        parentRefs: new[] { ("HEATING_SYSTEMS", "has_d_h_exch") });
 }

@@ -27,13 +27,13 @@ public class OtherRoomHeating : BePageBase
     private const string DeleteIcon = "<g transform=\"scale(0.09375)\"><path d=\"M216,48H176V40a24,24,0,0,0-24-24H104A24,24,0,0,0,80,40v8H40a8,8,0,0,0,0,16h8V208a16,16,0,0,0,16,16H192a16,16,0,0,0,16-16V64h8a8,8,0,0,0,0-16ZM96,40a8,8,0,0,1,8-8h48a8,8,0,0,1,8,8v8H96Zm96,168H64V64H192ZM112,104v64a8,8,0,0,1-16,0V104a8,8,0,0,1,16,0Zm48,0v64a8,8,0,0,1-16,0V104a8,8,0,0,1,16,0Z\"/></g>";
 
     /// <summary>
-    /// Shared by all instances. The page declares SUP_ROOM_HEAT and the BUILDING column
+    /// Shared by all instances. The page declares SUP_ROOM_HEAT and the HEATING_SYSTEMS column
     /// has_sup_room_heat as its own, keyed by the page's type name, which must match PageId.
     /// </summary>
     private static readonly IPageOwnership _ownershipStatic = new SimplePageOwnership(
         nameof(OtherRoomHeating),
         ["SUP_ROOM_HEAT"],
-        [("BUILDING", "has_sup_room_heat")],
+        [("HEATING_SYSTEMS", "has_sup_room_heat")],
         null
     );
 

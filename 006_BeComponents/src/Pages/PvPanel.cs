@@ -16,7 +16,7 @@ using System.Linq;
 namespace BeComponents.Pages
 {
     /// <summary>PV panel editor page. Edits the model's PV panels, each in its
-    /// own expansion panel with add/delete. Reports 'has_pv' to the heating
+    /// own expansion panel with add/delete. Reports 'has_pv_cell' to the heating
     /// systems toggle.</summary>
     [Route("/solceller")]
     public class PvPanel : BePageBase
@@ -25,13 +25,13 @@ namespace BeComponents.Pages
 
         /// <summary>
         /// Static and shared by all instances. It ties this page to the "PV_CELL" records and
-        /// reports "has_pv" to the heating systems toggle.
+        /// reports "has_pv_cell" to the heating systems toggle.
         /// </summary>
         private static readonly IPageOwnership _ownershipStatic =
             new SimplePageOwnership(
                 pageId: "PvPanel",
                 elementTypes: new[] { "PV_CELL" },
-                parentRefs: new[] { ("HEATING_SYSTEMS", "has_pv") },
+                parentRefs: new[] { ("HEATING_SYSTEMS", "has_pv_cell") },
                 getReferencedUids: null);
 
         protected override IPageOwnership Ownership => _ownershipStatic;

@@ -18,13 +18,13 @@ namespace BeComponents.Pages
         [Inject] private IStringLocalizer<SharedResources> Loc { get; set; } = null!;
 
         /// <summary>
-        /// Declares what this page owns: the SOLAR_COLLECTOR element and the has_solar field of
+        /// Declares what this page owns: the SOLAR_COLLECTOR element and the has_solar_collector field of
         /// HEATING_SYSTEMS. Static because it is the same for every page instance.
         /// </summary>
         private static readonly IPageOwnership _ownershipStatic = new SimplePageOwnership(
             "SolarCollector",
             ["SOLAR_COLLECTOR"],
-            [("HEATING_SYSTEMS", "has_solar")]);
+            [("HEATING_SYSTEMS", "has_solar_collector")]);
 
         protected override string PageId => "SolarCollector";
 

@@ -25,12 +25,12 @@ public class UnheatedSpaces : BePageBase
     /// <summary>
     /// Held in a static field, so every instance of the page shares one ownership description. The
     /// entity names match the tags this page passes to RecordField ("UNHEATED_SPACE") and the
-    /// building attribute it depends on ("has_unheated").
+    /// building attribute it depends on ("has_unheated_space").
     /// </summary>
     private static readonly IPageOwnership _ownershipStatic =
         new SimplePageOwnership("UnheatedSpaces",
             new[] { "UNHEATED_SPACE", "ENVELOPE" },
-            new[] { ("BUILDING", "has_unheated") },
+            new[] { ("BUILDING", "has_unheated_space") },
             null);
     protected override string PageId => "UnheatedSpaces";
     protected override IPageOwnership Ownership => _ownershipStatic;

@@ -22,13 +22,13 @@ public class WaterHeaters : BePageBase
 {
     /// <summary>
     /// A single shared ownership description for all instances of the page. It lists the two heater
-    /// sections this page owns and the has_heater field of DHW_SYSTEM that it affects.
+    /// sections this page owns and the has_el_heater/has_gas_heater refs of BUILDING that they hang on.
     /// </summary>
     private static readonly IPageOwnership _ownershipStatic =
         new SimplePageOwnership(
             "WaterHeaters",
             ["HEATER_EL", "HEATER_GAS"],
-            [("DHW_SYSTEM", "has_heater")],
+            [("BUILDING", "has_el_heater"), ("BUILDING", "has_gas_heater")],
             null);
 
     /// <summary>
