@@ -2,7 +2,10 @@ using BeComponents.Pages;
 using Bunit;
 using FenbeVan.Model;
 using ClosedXML.Excel;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Routing;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Components.Tests;
 
@@ -45,6 +48,17 @@ public class PageTests
         Assert.Equal(before, items(state.Model!));
         cut.Undo();
         Assert.Equal(before.Count + 1, items(state.Model!).Count());
+    }
+
+    [Fact]
+    public async Task Router_builds_its_route_table_and_finds_the_dhw_page()
+    {
+        await using var ctx = PageHost.Start(out _);
+        ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("brugsvand");
+        var cut = ctx.Render<Router>(p => p
+            .Add(r => r.AppAssembly, typeof(DhwSystem).Assembly)
+            .Add(r => r.Found, data => b => { b.OpenComponent<RouteView>(0); b.AddComponentParameter(1, nameof(RouteView.RouteData), data); b.CloseComponent(); }));
+        Assert.Contains(ctx.Text("BTN_ADD_DHW_SYSTEM"), cut.Markup);
     }
 
     [Fact]
