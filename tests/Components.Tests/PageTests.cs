@@ -69,7 +69,7 @@ public class PageTests
 
         cut.Click(ctx, "BTN_ADD_DHW_SYSTEM");
         cut.Click(ctx, "BTN_ADD_DHW_TANK");
-        var tank = Assert.Single(state.Model!.DhwSystem!.Tanks);
+        Assert.Single(state.Model!.DhwSystem!.Tanks);
         cut.FindAll(".mud-expand-panel-header")[0].Click();
         cut.ClickBeside(ctx, "SECTION_DHW_TANK_PIPES");
         Assert.Single(state.Model!.DhwSystem!.Tanks[0].Pipes);
@@ -79,6 +79,13 @@ public class PageTests
         Assert.NotNull(state.Model!.HeaterEl);
         cut.Undo();
         Assert.Null(state.Model!.HeaterEl);
+    }
+
+    [Fact]
+    public async Task Assumptions_page_shows_the_models_climate_file()
+    {
+        await using var ctx = PageHost.Start(out _);
+        Assert.Contains("dry_2013", ctx.Page(typeof(Assumptions)).Markup);
     }
 
     [Fact]
@@ -104,6 +111,7 @@ public class PageTests
         var cut = ctx.Page(typeof(Compare));
 
         cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Book(("B7", "Hele huset"), ("C7", 150), ("E7", 0.5)), "bog.xlsx"));
+        // The model tab, then its compare button once the book is read (it has no click handler before).
         cut.Click(ctx, "BTN_COMPARE_MODEL");
         cut.WaitForAssertion(() => cut.Click(ctx, "BTN_COMPARE_MODEL"));
         var row = cut.WaitForElement("tr:has(button)");
