@@ -484,6 +484,36 @@ public class Results : ComponentBase, IDisposable
             builder.CloseComponent();
         }
 
+        // The load controls render with or without a model, so that initDropZone finds the drop
+        // zone on the first render; it hands dropped files to the zone's InputFile.
+        builder.OpenElement(210, "div");
+        builder.AddAttribute(211, "id", "bexml-drop-zone");
+        builder.AddAttribute(212, "class", "d-flex align-center flex-wrap gap-2 pa-4 mb-4");
+        builder.AddAttribute(213, "style", "border:2px dashed var(--mud-palette-lines-default)");
+        builder.OpenComponent<InputFile>(214);
+        builder.AddAttribute(215, "accept", ".bex,.bexml");
+        builder.AddComponentParameter(216, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, e => LoadFromBrowser(e.File)));
+        builder.CloseComponent();
+        builder.OpenComponent<MudTextField<string>>(217);
+        builder.AddComponentParameter(218, "Label", Loc["FIELD_MODEL_PATH"].Value);
+        builder.AddComponentParameter(219, "Value", _filePath);
+        builder.AddComponentParameter(220, "ValueChanged", EventCallback.Factory.Create<string>(this, v => _filePath = v));
+        builder.CloseComponent();
+        builder.OpenComponent<MudButton>(221);
+        builder.AddComponentParameter(222, "Disabled", _busy);
+        builder.AddComponentParameter(223, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, LoadFromPath));
+        builder.AddAttribute(224, "ChildContent", (RenderFragment)(b => b.AddContent(225, Loc["BTN_LOAD"].Value)));
+        builder.CloseComponent();
+        if (_samplePath.Length > 0)
+        {
+            builder.OpenComponent<MudButton>(226);
+            builder.AddComponentParameter(227, "Disabled", _busy);
+            builder.AddComponentParameter(228, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, LoadSample));
+            builder.AddAttribute(229, "ChildContent", (RenderFragment)(b => b.AddContent(230, Loc["BTN_LOAD_SAMPLE"].Value)));
+            builder.CloseComponent();
+        }
+        builder.CloseElement();
+
         Be05Model? model = State.Model;
         // Without a model, only the title and a possible error are rendered.
         if (model is null) return;
