@@ -13,7 +13,6 @@ using System.Text.Json;
 
 namespace BeComponents.Pages;
 
-[Route("/ventilation")]
 public partial class Ventilation : BePageBase
 {
     #region RenderFragments: ZusammenfassungFiltersets
