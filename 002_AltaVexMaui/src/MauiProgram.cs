@@ -5,6 +5,7 @@ using AltaVex.Maui.Services;
 using Microsoft.AspNetCore.Components.WebView;
 using Microsoft.AspNetCore.Components.WebView.Maui;
 using Be26Native;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using MudBlazor.Services;
 using Toolbelt.Blazor.Extensions.DependencyInjection;
@@ -26,6 +27,10 @@ public static class MauiProgram
 			?? Microsoft.Maui.ApplicationModel.AppInfo.Current.VersionString;
 
 		var builder = MauiApp.CreateBuilder();
+		// Settings from the file beside the app, overridden by environment variables (Section__Key).
+		builder.Configuration
+			.AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json"), optional: true)
+			.AddEnvironmentVariables();
 		builder
 			.UseMauiApp<App>()
 			.ConfigureFonts(fonts =>
@@ -108,6 +113,7 @@ public static class MauiProgram
 		{
 			c.Timeout = TimeSpan.FromSeconds(10);
 		});
+		builder.Services.Configure<LicenseOptions>(builder.Configuration.GetSection(LicenseOptions.SectionName));
 		builder.Services.AddSingleton<BeComponents.Services.Be06LicenseClient>();
 		// This resolves the registered singleton, so ILicenseSoapCaller and Be06LicenseClient
 		// share one instance.
@@ -118,7 +124,7 @@ public static class MauiProgram
 		builder.Services.AddSingleton<ILicenseCredentials, SettingsLicenseCredentials>();
 
 		// Release version lookup
-		builder.Services.Configure<BuildVersionOptions>(_ => { });
+		builder.Services.Configure<BuildVersionOptions>(builder.Configuration.GetSection(BuildVersionOptions.SectionName));
 		builder.Services.AddHttpClient("BuildVersions", c =>
 		{
 			// A version lookup slower than 8 seconds fails rather than blocking the check.

@@ -76,8 +76,8 @@ public static class ConsolePrompt
 
 sealed class StandInFileSystem : IFileSystem
 {
-    // Windows keeps an unpackaged app's data in LocalAppData\<publisher>\<app>\Data; STANDIN_APPDATA moves it.
-    public string AppDataDirectory { get; } = Environment.GetEnvironmentVariable("STANDIN_APPDATA") is { Length: > 0 } dir
+    // Windows keeps an unpackaged app's data in LocalAppData\<publisher>\<app>\Data; StandIn__AppData moves it (read before any configuration exists).
+    public string AppDataDirectory { get; } = Environment.GetEnvironmentVariable("StandIn__AppData") is { Length: > 0 } dir
         ? dir
         : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             AppName(), AppName(), "Data");

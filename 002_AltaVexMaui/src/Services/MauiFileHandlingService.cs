@@ -325,7 +325,8 @@ public class MauiFileHandlingService : IFileHandlingService
 
         if (result == null) return null;
 
-        using var stream = await result.OpenReadAsync();
+        // The picked file is a local path; reading it directly needs no platform stream.
+        using var stream = File.OpenRead(result.FullPath);
         using var ms = new MemoryStream();
         await stream.CopyToAsync(ms);
         return new FileBytes(result.FileName, ms.ToArray());
