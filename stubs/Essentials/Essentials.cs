@@ -94,53 +94,63 @@ sealed class StandInFileSystem : IFileSystem
         Task.FromResult(File.Exists(Path.Combine(AppContext.BaseDirectory, filename)));
 }
 
+/// <summary>Read from the file at every call, as a second start of the program reads it.</summary>
 sealed class StandInPreferences(StandInFileSystem fs) : IPreferences
 {
     readonly object _lock = new();
-    Dictionary<string, Dictionary<string, string>>? _all;
 
     string FilePath => Path.Combine(fs.AppDataDirectory, "preferences.json");
 
-    Dictionary<string, string> Shared(string? sharedName)
-    {
-        _all ??= File.Exists(FilePath)
-            ? JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, string>>>(File.ReadAllText(FilePath)) ?? new()
-            : new();
-        var name = sharedName ?? "";
-        if (!_all.TryGetValue(name, out var values))
-            _all[name] = values = new();
-        return values;
-    }
+    Dictionary<string, Dictionary<string, string>> Load() => File.Exists(FilePath)
+        ? JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, string>>>(File.ReadAllText(FilePath)) ?? new()
+        : new();
 
-    void Save()
+    void Save(Dictionary<string, Dictionary<string, string>> all)
     {
         Directory.CreateDirectory(fs.AppDataDirectory);
-        File.WriteAllText(FilePath, JsonSerializer.Serialize(_all));
+        File.WriteAllText(FilePath, JsonSerializer.Serialize(all));
+    }
+
+    static Dictionary<string, string> Shared(Dictionary<string, Dictionary<string, string>> all, string? sharedName)
+    {
+        if (!all.TryGetValue(sharedName ?? "", out var values))
+            all[sharedName ?? ""] = values = new();
+        return values;
     }
 
     public bool ContainsKey(string key, string? sharedName = null)
     {
-        lock (_lock) return Shared(sharedName).ContainsKey(key);
+        lock (_lock) return Shared(Load(), sharedName).ContainsKey(key);
     }
 
     public void Remove(string key, string? sharedName = null)
     {
-        lock (_lock) { if (Shared(sharedName).Remove(key)) Save(); }
+        lock (_lock)
+        {
+            var all = Load();
+            if (Shared(all, sharedName).Remove(key)) Save(all);
+        }
     }
 
     public void Clear(string? sharedName = null)
     {
-        lock (_lock) { Shared(sharedName).Clear(); Save(); }
+        lock (_lock)
+        {
+            var all = Load();
+            Shared(all, sharedName).Clear();
+            Save(all);
+        }
     }
 
     public void Set<T>(string key, T value, string? sharedName = null)
     {
         lock (_lock)
         {
+            var all = Load();
             // As on Windows, a null value removes the key.
-            if (value is null) Shared(sharedName).Remove(key);
-            else Shared(sharedName)[key] = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)!;
-            Save();
+            if (value is null) Shared(all, sharedName).Remove(key);
+            else Shared(all, sharedName)[key] = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)!;
+            Save(all);
         }
     }
 
@@ -148,7 +158,7 @@ sealed class StandInPreferences(StandInFileSystem fs) : IPreferences
     {
         lock (_lock)
         {
-            if (!Shared(sharedName).TryGetValue(key, out var text)) return defaultValue;
+            if (!Shared(Load(), sharedName).TryGetValue(key, out var text)) return defaultValue;
             return (T)Convert.ChangeType(text, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), System.Globalization.CultureInfo.InvariantCulture);
         }
     }

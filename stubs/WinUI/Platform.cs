@@ -113,9 +113,12 @@ namespace Microsoft.Maui.StandIn
 
         public static UiLoop? Current { get; private set; }
 
-        internal static UiLoop StartOnThisThread()
+        /// <summary>The first work is queued before the loop is seen, so it runs before any other.</summary>
+        internal static UiLoop StartOnThisThread(Action first)
         {
-            var loop = Current = new UiLoop();
+            var loop = new UiLoop();
+            loop.Dispatch(first);
+            Current = loop;
             SetSynchronizationContext(loop);
             // Before CreateMauiApp, so MAUI's MainThread and dispatchers use this loop.
             DispatcherProvider.SetCurrent(loop);

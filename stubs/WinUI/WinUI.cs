@@ -115,11 +115,9 @@ namespace Microsoft.UI.Xaml
         /// </summary>
         public static void Start(ApplicationInitializationCallback callback)
         {
-            var loop = UiLoop.StartOnThisThread();
+            var loop = UiLoop.StartOnThisThread(() => Current.OnLaunched(new LaunchActivatedEventArgs()));
             callback(new ApplicationInitializationCallbackParams());
-            var app = Current;
-            loop.Dispatch(() => app.OnLaunched(new LaunchActivatedEventArgs()));
-            loop.Run(app.OnUnhandled);
+            loop.Run(Current.OnUnhandled);
         }
 
         /// <summary>Ends the UI loop, as WinUI does when the app exits.</summary>
