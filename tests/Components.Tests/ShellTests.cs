@@ -6,6 +6,7 @@ using Bunit;
 using LicenseServer;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using Microsoft.Maui.StandIn;
@@ -84,6 +85,12 @@ public sealed class ShellTests : IAsyncLifetime
         cut.FindAll(".mud-input-control").First(c => c.TextContent.Contains("Rotation")).QuerySelector("input")!.Blur();
     }
 
+    private static void Save(IRenderedComponent<Routes> cut)
+    {
+        cut.FindAll(".mud-appbar button").First(b => b.TextContent.Trim() == "Filer").Click();
+        cut.WaitForAssertion(() => cut.FindAll(".mud-menu-item").First(i => i.TextContent.Trim() == "Gem").Click());
+    }
+
     [Fact]
     public void Layout_shows_the_page_toolbar_in_the_app_bar()
     {
@@ -114,11 +121,24 @@ public sealed class ShellTests : IAsyncLifetime
         cut.FindAll(".mud-dialog button").First(b => b.TextContent.Trim() == "Annuller").Click();
         Assert.False(await closing);
 
-        cut.FindAll(".mud-appbar button").First(b => b.TextContent.Trim() == "Filer").Click();
-        cut.WaitForAssertion(() => cut.FindAll(".mud-menu-item").First(i => i.TextContent.Trim() == "Gem").Click());
+        Save(cut);
         cut.WaitForAssertion(() => Assert.False(Get<ModelStateService>().IsDirty));
         Assert.True(await Get<AppCloseGuard>().CanCloseAsync());
         Assert.Contains("<rotation>45</rotation>", File.ReadAllText(_file, Encoding.Latin1));
+    }
+
+    [Fact]
+    public void Save_after_a_drop_zone_load_asks_for_a_file_instead_of_writing_over_the_opened_one()
+    {
+        var cut = Start("results");
+        var opened = File.ReadAllBytes(_file);
+        var other = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Examples", "Kontorbygning.bex"));
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(other, "Kontorbygning.bex"));
+        cut.WaitForAssertion(() => Assert.Equal("Kontorbygning.bex", Get<ModelStateService>().FilePath));
+
+        Save(cut); // the save dialog gets no answer here: a cancel
+
+        Assert.Equal(opened, File.ReadAllBytes(_file));
     }
 
     [Fact]

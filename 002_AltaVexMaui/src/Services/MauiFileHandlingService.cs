@@ -92,7 +92,11 @@ public class MauiFileHandlingService : IFileHandlingService
 
     public async Task<string?> SaveAsync()
     {
-        if (string.IsNullOrEmpty(_currentFilePath))
+        // A model loaded past this service (Results' drop zone, path or sample) is not the file
+        // this service opened, so it must not be written over that file. MarkAsNewFormat changes
+        // only the extension, hence the comparison without it.
+        if (string.IsNullOrEmpty(_currentFilePath)
+            || Path.ChangeExtension(_currentFilePath, null) != Path.ChangeExtension(_state.FilePath, null))
         {
             return await SaveAsAsync();
         }
