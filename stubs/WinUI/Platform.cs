@@ -37,7 +37,7 @@ namespace Microsoft.Maui
 
 namespace Microsoft.Maui.StandIn
 {
-    public static class StandInPlatform
+    static class StandInPlatform
     {
         internal static void Show(IWindow window, IMauiContext context)
         {
