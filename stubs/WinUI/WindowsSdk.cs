@@ -33,7 +33,8 @@ namespace Windows.Storage.Pickers
         public async Task<StorageFile?> PickSaveFileAsync()
         {
             var folder = SuggestedSaveFile is { } f ? Path.GetDirectoryName(f.Path)!
-                : Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+                : Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) is { Length: > 0 } documents ? documents
+                : Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             var types = string.Join(", ", FileTypeChoices.Select(c => $"{c.Key}: {string.Join(" ", c.Value)}"));
             var answer = await ConsolePrompt.AskAsync(
                 $"[Save as] path to save to ({types}), relative to {folder}, suggested \"{SuggestedFileName}\"; empty to cancel:");
