@@ -26,7 +26,8 @@ sealed class RunningApp
         app._thread.Start();
         for (var i = 0; UiLoop.Current == previous && app._thread.IsAlive && i < 500; i++) await Task.Delay(20);
         // Queued behind the launch, so the window is there when this runs.
-        app.Window = await OnUi(() => Application.Current!.Windows[0]);
+        try { app.Window = await OnUi(() => Application.Current!.Windows[0]); }
+        catch (TimeoutException) when (app._failure is not null) { throw app._failure; } // the launch failed
         return app;
     }
 
