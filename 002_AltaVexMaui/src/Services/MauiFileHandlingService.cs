@@ -92,7 +92,11 @@ public class MauiFileHandlingService : IFileHandlingService
 
     public async Task<string?> SaveAsync()
     {
-        if (string.IsNullOrEmpty(_currentFilePath))
+        // A model loaded past this service (Results' drop zone, path or sample) is not the file
+        // this service opened, so it must not be written over that file. MarkAsNewFormat changes
+        // only the extension, hence the comparison without it.
+        if (string.IsNullOrEmpty(_currentFilePath)
+            || Path.ChangeExtension(_currentFilePath, null) != Path.ChangeExtension(_state.FilePath, null))
         {
             return await SaveAsAsync();
         }
@@ -325,7 +329,8 @@ public class MauiFileHandlingService : IFileHandlingService
 
         if (result == null) return null;
 
-        using var stream = await result.OpenReadAsync();
+        // The picked file is a local path; reading it directly needs no platform stream.
+        using var stream = File.OpenRead(result.FullPath);
         using var ms = new MemoryStream();
         await stream.CopyToAsync(ms);
         return new FileBytes(result.FileName, ms.ToArray());
