@@ -22,6 +22,18 @@ public class ServiceTests
     }
 
     [Fact]
+    public async Task Examples_AreListed_AndOneOpens()
+    {
+        var state = NewState();
+        var files = new MauiFileHandlingService(state);
+
+        var examples = await files.GetExamplesAsync();
+        Assert.Equal(["Kontorbygning", "Parcelhus"], examples.Select(e => e.DisplayName));
+        await files.OpenExampleAsync(examples[1]);
+        Assert.Equal("Parcelhus, Søndervænget 4", state.Model!.Name);
+    }
+
+    [Fact]
     public async Task OpenByPath_RefusesFileFromNewerVersion()
     {
         Be05Model.EngineVersion = "26.0.0.0";

@@ -82,6 +82,15 @@ public class PageTests
     }
 
     [Fact]
+    public async Task A_page_shows_the_Danish_text_of_a_key_not_the_key()
+    {
+        await using var ctx = PageHost.Start(out _);
+        var markup = ctx.Page(typeof(Boiler)).Markup;
+        Assert.Contains("Tilføj kedel", markup);
+        Assert.DoesNotContain("BTN_ADD_BOILER", markup);
+    }
+
+    [Fact]
     public async Task Assumptions_page_shows_the_models_climate_file()
     {
         await using var ctx = PageHost.Start(out _);
