@@ -158,7 +158,7 @@ public sealed class ShellTests : IAsyncLifetime
     }
 
     [Fact]
-    public void Settings_saves_a_flag_and_the_licence_entry_ends_in_a_refused_check()
+    public async Task Settings_saves_a_flag_and_the_licence_entry_ends_in_a_refused_check()
     {
         var cut = Start("settings");
         var fieldIds = Get<ISettingsService>().ShowFieldIds;
@@ -167,11 +167,11 @@ public sealed class ShellTests : IAsyncLifetime
 
         cut.FindAll("button").First(b => b.TextContent.Trim() == "Indtast licens").Click();
         cut.WaitForAssertion(() => Assert.Equal(3, cut.FindAll(".mud-dialog input").Count));
-        var inputs = cut.FindAll(".mud-dialog input");
-        inputs[0].Input("ABCD-1234");
-        inputs[1].Input("Firma");
-        inputs[2].Input("hemmelig");
-        cut.FindAll(".mud-dialog button").Last().Click(); // save
+        // Each input re-renders the dialog, so every element is found anew on the renderer's thread.
+        string[] values = ["ABCD-1234", "Firma", "hemmelig"];
+        foreach (var (value, i) in values.Select((v, i) => (v, i)))
+            await cut.InvokeAsync(() => cut.FindAll(".mud-dialog input")[i].Input(value));
+        await cut.InvokeAsync(() => cut.FindAll(".mud-dialog button").Last().Click()); // save
 
         // The stand-in refuses every key; the refusal is shown and nothing is licensed.
         cut.WaitForAssertion(() => Assert.Contains("ABCD-1234", cut.Find(".mud-error-text").TextContent), TimeSpan.FromSeconds(10));
