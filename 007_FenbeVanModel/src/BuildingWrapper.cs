@@ -5,7 +5,7 @@ using System.Xml.Linq;
 namespace FenbeVan.Model
 {
     /// <summary>
-    /// Strongly-typed view over a <c>&lt;BUILDING&gt;</c> element.
+    /// Strongly-typed view over a <c>&lt;BUILDING_DATA&gt;</c> element.
     /// All properties read/write the underlying XElement directly.
     /// </summary>
     public sealed class BuildingWrapper : WrapperBase

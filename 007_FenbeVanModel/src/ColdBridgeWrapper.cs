@@ -84,7 +84,7 @@ namespace FenbeVan.Model
 
         /// <summary>
         /// Tabular transmission loss H'WKta = I · u · (Tid − Tod), zero when the difference is not positive.
-        /// Caller must supply the BUILDING design temperatures as fallback.
+        /// Caller must supply the BUILDING_DATA design temperatures as fallback.
         /// </summary>
         public double TabW(double defaultTdIn, double defaultTdOut)
         {

@@ -4,7 +4,7 @@ using System.Xml.Linq;
 namespace FenbeVan.Model
 {
     /// <summary>
-    /// Strongly-typed view over a <c>&lt;COOLING&gt;</c> element.
+    /// Strongly-typed view over a <c>&lt;COOL&gt;</c> element.
     /// Represents the cooling system (chiller) of a building.
     /// </summary>
     public sealed class CoolingWrapper : WrapperBase

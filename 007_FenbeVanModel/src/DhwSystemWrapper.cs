@@ -7,7 +7,7 @@ using System.Xml.Linq;
 namespace FenbeVan.Model
 {
     /// <summary>
-    /// Strongly-typed view over a <c>&lt;DHW_SYSTEM&gt;</c> element.
+    /// Strongly-typed view over a <c>&lt;DHW&gt;</c> element.
     /// Child tanks, pipes and circulation pumps are resolved by
     /// <see cref="RefreshComponents"/> from a RID→element map.
     /// </summary>

@@ -4,7 +4,7 @@ using System.Xml.Linq;
 
 namespace FenbeVan.Model;
 
-/// <summary>Heat distribution system (<c>&lt;HEAT_DISTRIBUTION&gt;</c>).</summary>
+/// <summary>Heat distribution system (<c>&lt;HEAT_DIST&gt;</c>).</summary>
 public sealed class HeatDistributionWrapper : WrapperBase
 {
     private readonly XElement _el;
@@ -34,7 +34,7 @@ public sealed class HeatDistributionWrapper : WrapperBase
         Pumps = all;
     }
 
-    /// <summary>The HEAT_DISTRIBUTION element itself.</summary>
+    /// <summary>The HEAT_DIST element itself.</summary>
     public XElement Element => _el;
 
     /// <summary>uid of the "inlet" node.</summary>
@@ -67,8 +67,8 @@ public sealed class HeatDistributionWrapper : WrapperBase
 }
 
 /// <summary>
-/// A distribution pump under HEAT_DISTRIBUTION, of one of the kinds <c>pump_const_year</c>, <c>pump_const_hs</c>,
-/// <c>pump_timereg_hs</c> or <c>pump_combi</c>, with the shared pump fields (<c>pnom</c>/<c>fp</c>/<c>no</c>).
+/// A distribution pump under HEAT_DIST, of one of the kinds <c>p_year</c>, <c>p_hs</c>,
+/// <c>p_time</c> or <c>p_combi</c>, with the shared pump fields (<c>pnom</c>/<c>fp</c>/<c>no</c>).
 /// </summary>
 public sealed class DistPumpWrapper : WrapperBase
 {
@@ -82,7 +82,7 @@ public sealed class DistPumpWrapper : WrapperBase
         _el = el;
     }
 
-    /// <summary>The owning HEAT_DISTRIBUTION element.</summary>
+    /// <summary>The owning HEAT_DIST element.</summary>
     public XElement Parent => _parent;
 
     public string Name { get => _el.Element("id")?.Value ?? ""; set => _el.SetElementValue("id", value); }
@@ -91,8 +91,8 @@ public sealed class DistPumpWrapper : WrapperBase
     public double Count { get => ParseDouble(_el.Element("no")?.Value, @default: 1); set => _el.SetElementValue("no", value.ToString(Inv)); }
 
     /// <summary>
-    /// Which pump tag this is — <c>"pump_const_year"</c>, <c>"pump_const_hs"</c>, <c>"pump_timereg_hs"</c> or
-    /// <c>"pump_combi"</c>, the reference list it is listed under.
+    /// Which pump tag this is — <c>"p_year"</c>, <c>"p_hs"</c>, <c>"p_time"</c> or
+    /// <c>"p_combi"</c>.
     /// </summary>
     public string PumpType { get; set; } = "";
 
