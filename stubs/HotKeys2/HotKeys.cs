@@ -24,7 +24,7 @@ namespace Toolbelt.Blazor.HotKeys2
 
     public sealed class HotKeysContext : IDisposable
     {
-        readonly List<Func<ValueTask>> _actions = new();
+        readonly List<Action> _actions = new();
         readonly DotNetObjectReference<HotKeysContext> _self;
         readonly Task<IJSObjectReference> _keys;
 
@@ -40,21 +40,18 @@ namespace Toolbelt.Blazor.HotKeys2
             return await module.InvokeAsync<IJSObjectReference>("attach", _self);
         }
 
-        public HotKeysContext Add(ModCode modifiers, Code code, Func<ValueTask> action, string description = "")
+        public HotKeysContext Add(ModCode modifiers, Code code, Action action)
         {
             _actions.Add(action);
             _ = AddAsync(_actions.Count - 1, modifiers, code);
             return this;
         }
 
-        public HotKeysContext Add(ModCode modifiers, Code code, Action action, string description = "") =>
-            Add(modifiers, code, () => { action(); return ValueTask.CompletedTask; }, description);
-
         async Task AddAsync(int index, ModCode modifiers, Code code) =>
             await (await _keys).InvokeVoidAsync("add", index, (int)modifiers, code.Value);
 
         [JSInvokable]
-        public ValueTask Invoke(int index) => _actions[index]();
+        public void Invoke(int index) => _actions[index]();
 
         public void Dispose() => _ = DetachAsync();
 
