@@ -8,7 +8,7 @@ namespace QualaRia.ModelCompare;
 /// <summary>Estabilishes mapping between model fields and spreadsheet cells.</summary>
 public static partial class ModelFieldMap
 {
-    // Left out: rival copies of helpers that ModelFieldMap.cs has in the model's dot-codes, in a code space used nowhere else.
+    // Left out: rival copies of the code mappings that ModelFieldMap.cs has in the model's dot-codes, in a code space used nowhere else.
 #if KEEP_OUT_DUPLICATE
     /// <summary>
     /// A letter outside A to E is kept as given, so a full mode name survives a write.
