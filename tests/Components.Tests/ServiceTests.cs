@@ -6,7 +6,6 @@ using BeComponents.Services;
 using BeLocalize;
 using Bunit;
 using FenbeVan.Validation;
-using LicenseServer;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
@@ -74,24 +73,6 @@ public class ServiceTests
         var same = await Check(server.Urls.First() + "/");
         Assert.True(same.Succeeded && !same.UpdateAvailable);
         Assert.False((await Check($"http://127.0.0.1:{FreePort()}/")).Succeeded);
-    }
-
-    [Fact]
-    public async Task Licence_check_against_the_refusing_server_fails_and_is_logged()
-    {
-        await using var server = RefusingLicenseServer.Build(["--LicenseServer:Port=0"]);
-        await server.StartAsync();
-        var services = new ServiceCollection().AddLogging().AddSingleton<SoapDebugLog>()
-            .Configure<LicenseOptions>(o => o.SoapEndpoint = server.Urls.First() + "/be06service.asmx")
-            .AddSingleton<Be06LicenseClient>();
-        services.AddHttpClient(Be06LicenseClient.HttpClientName);
-        var sp = services.BuildServiceProvider();
-
-        var result = await sp.GetRequiredService<Be06LicenseClient>().CheckAsync("ABCD-1234");
-
-        Assert.False(result.Success);
-        Assert.Contains("ABCD-1234", result.Error);
-        Assert.Contains("<Success>false</Success>", sp.GetRequiredService<SoapDebugLog>().Text);
     }
 
     [Fact]

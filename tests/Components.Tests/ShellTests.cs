@@ -177,6 +177,7 @@ public sealed class ShellTests : IAsyncLifetime
         cut.WaitForAssertion(() => Assert.Contains("ABCD-1234", cut.Find(".mud-error-text").TextContent), TimeSpan.FromSeconds(10));
         Assert.Equal("ABCD-1234", Get<ISettingsService>().LicenseKey);
         Assert.Equal(LicenseStatus.Unreachable, Get<ILicenseService>().Status);
+        Assert.Contains("<Success>false</Success>", Get<SoapDebugLog>().Text);
     }
 
     [Fact]
