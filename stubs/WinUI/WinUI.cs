@@ -46,10 +46,7 @@ namespace Microsoft.UI.Xaml
 {
     using Windows.Foundation;
 
-    public sealed class WindowEventArgs
-    {
-        public bool Handled { get; set; }
-    }
+    public sealed class WindowEventArgs;
 
     public class Window
     {
@@ -81,10 +78,8 @@ namespace Microsoft.UI.Xaml
         }
     }
 
-    public sealed class UnhandledExceptionEventArgs(Exception exception)
+    public sealed class UnhandledExceptionEventArgs
     {
-        public Exception Exception { get; } = exception;
-        public string Message => Exception.Message;
         public bool Handled { get; set; }
     }
 
@@ -94,10 +89,7 @@ namespace Microsoft.UI.Xaml
 
     public delegate void ApplicationInitializationCallback(ApplicationInitializationCallbackParams p);
 
-    public sealed class LaunchActivatedEventArgs
-    {
-        public string Arguments { get; } = string.Join(' ', Environment.GetCommandLineArgs().Skip(1));
-    }
+    public sealed class LaunchActivatedEventArgs;
 
     public class Application
     {
@@ -125,7 +117,7 @@ namespace Microsoft.UI.Xaml
 
         bool OnUnhandled(Exception e)
         {
-            var args = new UnhandledExceptionEventArgs(e);
+            var args = new UnhandledExceptionEventArgs();
             UnhandledException?.Invoke(this, args);
             return args.Handled;
         }
