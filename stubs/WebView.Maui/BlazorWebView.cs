@@ -11,7 +11,6 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
     public class BlazorWebView : Microsoft.Maui.Controls.View
     {
         public string? HostPage { get; set; }
-        public string StartPath { get; set; } = "/";
         public RootComponentsCollection RootComponents { get; } = new();
     }
 
@@ -21,12 +20,6 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
     {
         public string? Selector { get; set; }
         public Type? ComponentType { get; set; }
-        public IDictionary<string, object?>? Parameters { get; set; }
-    }
-
-    public interface IMauiBlazorWebViewBuilder
-    {
-        IServiceCollection Services { get; }
     }
 }
 
@@ -34,15 +27,13 @@ namespace Microsoft.Extensions.DependencyInjection
 {
     public static class BlazorWebViewServiceCollectionExtensions
     {
-        public static IMauiBlazorWebViewBuilder AddMauiBlazorWebView(this IServiceCollection services)
+        public static IServiceCollection AddMauiBlazorWebView(this IServiceCollection services)
         {
             services.AddBlazorWebView();
             services.ConfigureMauiHandlers(h => h.AddHandler<BlazorWebView, BlazorWebViewHandler>());
             // The Windows platform's Essentials and alerts, as the app's services see them.
             StandInEssentials.AddTo(services);
-            return new Builder(services);
+            return services;
         }
-
-        sealed record Builder(IServiceCollection Services) : IMauiBlazorWebViewBuilder;
     }
 }

@@ -61,11 +61,8 @@ public sealed class BrowserTab
 
         _manager = new Manager(this, services, new UiThreadDispatcher(view.Dispatcher), _baseUri, files, Path.GetFileName(hostPage));
         foreach (var component in view.RootComponents)
-        {
-            var parameters = component.Parameters is null ? ParameterView.Empty : ParameterView.FromDictionary(component.Parameters);
-            _ = _manager.Dispatcher.InvokeAsync(() => _manager.AddRootComponentAsync(component.ComponentType!, component.Selector!, parameters));
-        }
-        _manager.Navigate(view.StartPath);
+            _ = _manager.Dispatcher.InvokeAsync(() => _manager.AddRootComponentAsync(component.ComponentType!, component.Selector!, ParameterView.Empty));
+        _manager.Navigate("/");
         _ = Task.Run(PumpAsync);
         Console.WriteLine($"The window is a browser tab: open {_baseUri} in a browser.");
     }
