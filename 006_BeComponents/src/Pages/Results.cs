@@ -515,7 +515,7 @@ public class Results : ComponentBase, IDisposable
         builder.CloseElement();
 
         Be05Model? model = State.Model;
-        // Without a model, only the title and a possible error are rendered.
+        // Without a model, only the title, a possible error and the load controls are rendered.
         if (model is null) return;
 
         builder.OpenComponent<MudStack>(10);
