@@ -101,6 +101,13 @@ public sealed class DhwTankWrapper : WrapperBase
         set => _el.SetElementValue("has_el_heat", value);
     }
 
+    /// <summary>Exposed tank surface, a dotted code (<c>tank_surface_exposed</c>, e.g. <c>.DHW_X.</c>).</summary>
+    public string TankSurfaceExposed
+    {
+        get => _el.Element("tank_surface_exposed")?.Value ?? "";
+        set => _el.SetElementValue("tank_surface_exposed", value);
+    }
+
     /// <summary>Pump power (W).</summary>
     public double PumpPower
     {

@@ -1,4 +1,7 @@
 using BeDoc;
+using BuildHelp.Ui;
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Help.Tests;
 
@@ -13,5 +16,24 @@ public class HelpTests
         Assert.Contains("tabel", danish);
         Assert.Equal(danish, await english.ReadTextAsync("tabelvisning.txt"));
         Assert.Null(await english.ReadTextAsync("findes-ikke.txt"));
+    }
+
+    [Fact]
+    public void Anchor_shows_its_content_and_asked_for_help_requests_highlight_of_its_id()
+    {
+        using var ctx = new BunitContext();
+        ctx.Services.AddBeHelp();
+        string? highlighted = null;
+        ctx.Services.GetRequiredService<HelpState>().HighlightRequested += id => highlighted = id;
+
+        var cut = ctx.Render<HelpAnchor>(p => p
+            .Add(a => a.Id, "tabeloverfoersel")
+            .Add(a => a.Title, "Tabeloverførsel")
+            .AddChildContent("<button id=\"menu\">Menu</button>"));
+        cut.Find("#menu");
+        cut.Find(".help-anchor-button").Click();
+
+        Assert.Equal("tabeloverfoersel", highlighted);
+        Assert.Contains("udklipsholderen", cut.Find(".help-anchor-text").TextContent);
     }
 }
