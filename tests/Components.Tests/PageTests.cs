@@ -44,6 +44,8 @@ public class PageTests
 
         cut.Click(ctx, addKey);
         Assert.Equal(before.Count + 1, items(state.Model!).Count());
+        // Every text the page reads is in the resources: no key shows instead of its text.
+        Assert.DoesNotMatch(@"\b[A-Z]{2,}_[A-Z0-9_]+\b", string.Concat(cut.Nodes.Select(n => n.TextContent)));
         cut.FindAll("button.mud-error-text").Last().Click();
         Assert.Equal(before, items(state.Model!));
         cut.Undo();
