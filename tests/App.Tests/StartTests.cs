@@ -30,6 +30,7 @@ public class StartTests
 
         app = await RunningApp.StartAsync();
         Assert.Equal("en", BeCulture.Language);
+        Assert.Equal("en", System.Globalization.CultureInfo.CurrentUICulture.Name); // month names, help pages
         Assert.True(app.Services.GetRequiredService<ISettingsService>().ShowFieldIds);
         await app.Services.GetRequiredService<ICultureSwitcher>().SwitchAsync("da");
         Assert.True(await app.CloseAsync());

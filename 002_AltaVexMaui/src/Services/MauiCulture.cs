@@ -17,6 +17,9 @@ public static class MauiCulture
     public static void Apply(string language)
     {
         BeCulture.Set(language);
+        // Month names and the help pages read the thread cultures; the defaults reach every thread.
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = BeCulture.Culture;
+        System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = BeCulture.UiCulture;
         Preferences.Default.Set(LanguageKey, BeCulture.Language);
     }
 }
