@@ -142,6 +142,15 @@ public sealed class ShellTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Opening_another_file_leaves_no_changes_to_restore_at_the_next_start()
+    {
+        var cut = Start("buildingdata");
+        await cut.InvokeAsync(() => Get<IFileHandlingService>().OpenByPathAsync(Path.Combine(AppContext.BaseDirectory, "Examples", "Kontorbygning.bex")));
+
+        Assert.Null(await Get<IAutoSaveService>().TryReadAsync());
+    }
+
+    [Fact]
     public void CtrlZ_undoes_an_edit()
     {
         var hotKeys = _ctx.JSInterop.SetupModule("./_content/Toolbelt.Blazor.HotKeys2/hotkeys.js");

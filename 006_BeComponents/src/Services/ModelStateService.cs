@@ -45,7 +45,9 @@ public sealed class ModelStateService
 		// current file does not lose work.
 		if (filePath != FilePath)
 		{
-			// Undo history belongs to one file; switching FilePath starts a fresh one
+			// Undo history belongs to one file; switching FilePath starts a fresh one. Clearing it is
+			// no edit, so it must not mark the outgoing model as having unsaved work.
+			Model = null;
 			_undoHistory.ClearAll();
 			LastResXml = null;
 			IsDirty = false;
