@@ -1,4 +1,5 @@
 using BeComponents.Pages;
+using BeComponents.Services;
 using Bunit;
 using FenbeVan.Model;
 using ClosedXML.Excel;
@@ -90,6 +91,15 @@ public class PageTests
         var markup = ctx.Page(typeof(Boiler)).Markup;
         Assert.Contains("Tilføj kedel", markup);
         Assert.DoesNotContain("BTN_ADD_BOILER", markup);
+
+        // The shell's EN switch: the same page then reads the English resources.
+        BeCulture.Set("en");
+        try
+        {
+            await using var en = PageHost.Start(out _);
+            Assert.Contains("Add boiler", en.Page(typeof(Boiler)).Markup);
+        }
+        finally { BeCulture.Set("da"); }
     }
 
     [Fact]
