@@ -101,6 +101,21 @@ public sealed class ShellTests : IAsyncLifetime
     }
 
     [Fact]
+    public void EN_in_the_app_bar_shows_the_file_menu_and_the_nav_menu_in_English()
+    {
+        var cut = Start("kedel");
+
+        cut.FindAll(".mud-appbar button").First(b => b.TextContent.Trim() == "EN").Click();
+        try
+        {
+            // The file menu sits outside the page that the switch renders anew.
+            cut.WaitForAssertion(() => Assert.Contains(cut.FindAll(".mud-appbar button"), b => b.TextContent.Trim() == "File"));
+            Assert.Contains(cut.FindAll(".mud-nav-link"), l => l.TextContent.Trim() == "Home");
+        }
+        finally { cut.FindAll(".mud-appbar button").First(b => b.TextContent.Trim() == "DA").Click(); }
+    }
+
+    [Fact]
     public void Startup_file_opens_through_the_file_service_and_names_the_window()
     {
         Start("");
