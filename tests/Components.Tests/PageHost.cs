@@ -9,7 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using MudBlazor.Services;
 
-// One test switches the static BeCulture to English; run the test classes one at a time so no
+// Two tests switch the static BeCulture to English; run the test classes one at a time so no
 // other test reads a text meanwhile.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
