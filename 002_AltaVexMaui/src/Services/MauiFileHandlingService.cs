@@ -149,7 +149,8 @@ public class MauiFileHandlingService : IFileHandlingService
         }
         catch (Exception)
         {
-            return null;
+            // Re-throw so the UI can show an error message
+            throw;
         }
 #else
         // Fallback for non-Windows platforms (or if this path is hit)
