@@ -187,7 +187,8 @@ public sealed class MauiSettingsService : ISettingsService
             FileTypes = new FilePickerFileType(new Dictionary<DevicePlatform, IEnumerable<string>>
             {
                 { DevicePlatform.WinUI, new[] { ".xlsx", ".xls" } },
-                { DevicePlatform.macOS, new[] { "xlsx", "xls" } }
+                { DevicePlatform.macOS, new[] { "xlsx", "xls" } },
+                { DevicePlatform.MacCatalyst, new[] { "xlsx", "xls" } }
             })
         };
         var result = await FilePicker.Default.PickAsync(opts);
