@@ -98,7 +98,7 @@ public static class LightingCalc
     }
 
     // QLightSupEl: additional loads
-    // = generated light + area*task*beta + area*other*beta + area*night*(1-beta) + area*standby*(1-beta)
+    // = generated light*beta + area*task*beta + area*other*beta + area*night*(1-beta) + area*standby*(1-beta)
     public static double QLightSupEl(Be05Model model, ClimateData climate, int month)
     {
         if (model.Lighting == null) return 0;
@@ -108,7 +108,7 @@ public static class LightingCalc
 
         foreach (var ll in model.Lighting.AdditionalLoads)
         {
-            double genLight = QGenLight(ll, model.Building, climate, month);
+            double genLight = QGenLight(ll, model.Building, climate, month) * beta;
 
             // Energy from task, other and night lighting
             double energyUse = ll.Area * (ll.TaskLighting * beta + ll.OtherLighting * beta + ll.NightLighting * beta1);
