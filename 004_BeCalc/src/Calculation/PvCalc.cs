@@ -44,7 +44,7 @@ public static class PvCalc
         "sø" or "se" => Orientation.SouthEast,
         "syd" or "s" => Orientation.South,
         "sv" or "sw" => Orientation.SouthWest,
-        "vest" or "v" => Orientation.West,
+        "vest" or "v" or "w" => Orientation.West,
         "nv" or "nw" => Orientation.NorthWest,
         "horiz" or "h" => Orientation.Horizontal,
         _ => Orientation.South
