@@ -135,8 +135,8 @@ public static class SolarCollectorCalc
         results.QScDhw[month] += qsCollQw;
         // A month with no demand reports a fraction of 1. The += means several collectors
         // accumulate, so the fraction covers all collectors so far.
-        results.FScHeat[month] = qhXpv > Delta ? results.QScHeat[month] / qhXpv : 1.0;
-        results.FScDhw[month] = qwXpv > Delta ? results.QScDhw[month] / qwXpv : 1.0;
+        results.FScHeat[month] = qhXpv > Delta ? results.QScHeat[month] / (qhXpv + results.QScHeat[month] - qsCollQh) : 1.0;
+        results.FScDhw[month] = qwXpv > Delta ? results.QScDhw[month] / (qwXpv + results.QScDhw[month] - qsCollQw) : 1.0;
         results.QScAuto[month] += sc.StandbyPower * hoursMonth / 1e6;
 
         // Pump: PumpHoursYear distributed proportionally to monthly solar potential
