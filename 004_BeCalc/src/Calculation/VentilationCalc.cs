@@ -224,9 +224,11 @@ public static class VentilationCalc
         double gpzBeta = model.Building.CoolingFraction;
         foreach (var v in model.Ventilations)
         {
-            hvSumSummer += 1.21 * QVDay(v, model.Building);
             if (v.MechanicalCooling)
+            {
+                hvSumSummer += 1.21 * QVDay(v, model.Building);
                 qvRegSum += RegFor(v, model.Building);
+            }
         }
         // The recovery term is scaled up by the cooled fraction. A fraction near zero leaves it
         // unscaled, which avoids dividing by zero.
