@@ -126,13 +126,13 @@ public static class ModelDiagnostics
         if (coolingFrac >= 1.0 - Delta) return null;
         // The legacy fraction only matters when building-level mechanical cooling is set to the
         // ".T." flag.
-        if (building.Element("mech_cooling")?.Value != ".T.") return null;
+        if (building.Elements().FirstOrDefault(e => e.Name.LocalName == "mech_cooling")?.Value != ".T.") return null;
 
         var ventilations = root.Elements().Where(e => e.Name.LocalName == "VENTILATION").ToList();
         // When any ventilation zone already carries its own cooling flags, the file is in the new
         // format and the building fraction is not reported.
         bool usesNewCooledFlags = ventilations.Any(z =>
-            z.Element("mech_cooling") != null || z.Element("incl_in_cooling_frac") != null);
+            z.Elements().Any(e => e.Name.LocalName == "mech_cooling" || e.Name.LocalName == "incl_in_cooling_frac"));
         if (usesNewCooledFlags) return null;
 
         // The Danish message uses a Danish decimal comma and the English one an invariant decimal
