@@ -75,8 +75,8 @@ public sealed class Window
         bool north = s.Contains('n');
         bool south = s.Contains('s');
         bool west = s.Contains('v') || s.Contains('w'); // Swedish "väster"
-        // An empty code counts as east here, so an empty orient yields 90 degrees.
-        bool east = s.Contains('ø') || s.Contains('e') || s.Length == 0;
+        // An empty code has no recognised letter, so it falls through to the south default.
+        bool east = s.Contains('ø') || s.Contains('ö') || s.Contains('e');
         // Combined directions are tested before single ones, so "se" gives 135 and not 180.
         if (north && east) return 45;
         if (south && east) return 135;
