@@ -984,8 +984,9 @@ namespace BeCalc.Results
             for (int i = 0; i < 12; i++)
                 coolingTotal[i] = res.QCool[i] * 1000 + res.ClOt[i] * 1000 / 5.0;
 
-            // Fans and work lighting together form the "in use" building-operation row.
-            var fans = SumArrays(res.QElVent.Select(v => v * 1000).ToArray(), res.QElLightWork.Select(v => v * 1000).ToArray());
+            // Fans, plus work lighting for Other and Warehouse types, form the "in use" building-operation row.
+            var fans = SumArrays(res.QElVent.Select(v => v * 1000).ToArray(),
+                isIndustrialOrWarehouse ? res.QElLightWork.Select(v => v * 1000).ToArray() : ConstArray(0));
             var lightStb = isIndustrialOrWarehouse
                 ? res.QElLightStb.Select(v => v * 1000).ToArray() : ConstArray(0);
             var otherPow = SumArrays(
@@ -1061,7 +1062,7 @@ namespace BeCalc.Results
             for (int i = 0; i < 12; i++)
                 coolingTotal[i] = res.QCool[i] * 1000 + res.ClOt[i] * 1000 / 5.0;
 
-            var fans = SumArrays(res.QElVent, res.QElLightWork).Select(v => v * 1000).ToArray();
+            var fans = SumArrays(res.QElVent, isIndustrialOrWarehouse ? res.QElLightWork : ConstArray(0)).Select(v => v * 1000).ToArray();
             var lightStb = isIndustrialOrWarehouse
                 ? res.QElLightStb.Select(v => v * 1000).ToArray() : ConstArray(0);
             var otherPow = SumArrays(
