@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
@@ -6,6 +7,13 @@ namespace BeCalc.Serialization;
 
 public static class XmlHelper
 {
+    private static readonly ConcurrentDictionary<(System.Type, string), XmlSerializer> Serializers = new();
+
+    private static XmlSerializer GetSerializer(System.Type type, string rootName)
+    {
+        return Serializers.GetOrAdd((type, rootName), k => new XmlSerializer(k.Item1, new XmlRootAttribute(k.Item2)));
+    }
+
     /// <summary>
     /// Serialize with root element name and UTF-8.
     /// </summary>
@@ -19,7 +27,7 @@ public static class XmlHelper
             Encoding = System.Text.Encoding.UTF8
         };
 
-        var ser = new XmlSerializer(obj.GetType(), new XmlRootAttribute(rootName));
+        var ser = GetSerializer(obj.GetType(), rootName);
         var ns = new XmlSerializerNamespaces();
         // The empty prefix mapping suppresses the xsi and xsd namespace declarations on the root.
         ns.Add("", "");
@@ -39,7 +47,7 @@ public static class XmlHelper
     public static T LoadObjectFromXmlString<T>(string contents, string rootName)
     {
         using var sr = new StringReader(contents);
-        var ser = new XmlSerializer(typeof(T), new XmlRootAttribute(rootName));
+        var ser = GetSerializer(typeof(T), rootName);
         // An empty document or a root name that differs makes Deserialize throw
         // InvalidOperationException.
         return (T)ser.Deserialize(sr)!;
