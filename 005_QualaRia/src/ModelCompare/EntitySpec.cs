@@ -188,7 +188,7 @@ public sealed class EntitySpec<T> : EntitySpec
     private static string? ReadExcel(ExcelInputBook xls, FieldMap<T> f, string cell)
         => f.Kind == FieldKind.Number
             ? xls.ReadNumber(f.Sheet, cell)?.ToString(Inv)
-            : xls.ReadString(f.Sheet, cell) ?? "";
+            : xls.ReadString(f.Sheet, cell) is string s && !string.IsNullOrWhiteSpace(s) ? s : null;
 
     private static void WriteExcel(IInputCellWriter xls, FieldMap<T> f, string cell, string modelVal)
     {
