@@ -129,8 +129,11 @@ public sealed class ExcelInputBook : IDisposable, IInputCellWriter, IInputCellPr
         }
 
         // The invariant parse with NumberStyles.Any reads "1,234.5" as 1234.5 (comma as a group
-        // separator). Only when that fails does the fold apply, turning "3,75" into 3.75.
-        if (double.TryParse(raw, System.Globalization.NumberStyles.Any, Inv, out double value))
+        // separator). A string with a single comma and no dot skips it and goes to the fold,
+        // turning "3,75" into 3.75.
+        bool commaDecimal = raw.Count(c => c == ',') == 1 && !raw.Contains('.');
+        if (!commaDecimal &&
+            double.TryParse(raw, System.Globalization.NumberStyles.Any, Inv, out double value))
         {
             return value;
         }
