@@ -206,11 +206,11 @@ public static partial class ModelFieldMap
         string Col(int offset) => ((char)(firstCol[0] + offset)).ToString();
 
         // Set wraps the trimmed, upper-cased text in dots, so "x" is stored as ".X.". Get returns
-        // the model value unchanged, dots included.
+        // the model value with the surrounding dots removed.
         return
         [
             new() { Label = "Styringstype", Sheet = "Intern", Cell = i => $"{Col(4)}{32 + i}", EmptyIsBlank = includeBlanks,
-                    Get = z => light(z)?.ControlType ?? "",
+                    Get = z => light(z)?.ControlType?.Trim('.') ?? "",
                     Set = (z, s) => { if (light(z) is { } l) l.ControlType = "." + s.Trim().ToUpperInvariant() + "."; } },
         ];
     }
