@@ -41,11 +41,13 @@ namespace QualaRia.Readers
             if (!cells.TryGetValue(cellAddress, out var raw) || string.IsNullOrEmpty(raw))
                 return null;
 
-            if (double.TryParse(raw, NumberStyles.Any, Inv, out var v))
+            // A single comma and no point is a decimal comma, so "3,75" skips the invariant parse,
+            // which would read the comma as a thousands separator.
+            bool commaDecimal = raw.Count(c => c == ',') == 1 && !raw.Contains('.');
+            if (!commaDecimal && double.TryParse(raw, NumberStyles.Any, Inv, out var v))
                 return v;
 
-            // Retry with commas turned into points for text written with a decimal comma; with Any
-            // styles the first parse may already read a comma as a thousands separator.
+            // Retry with commas turned into points for text written with a decimal comma.
             if (double.TryParse(raw.Replace(",", "."), NumberStyles.Any, Inv, out var v2))
                 return v2;
 
