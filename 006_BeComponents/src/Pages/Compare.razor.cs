@@ -757,6 +757,7 @@ public class Compare : ComponentBase, IDisposable
             if (nativePath is not null)
             {
                 _excelPath = nativePath;
+                _excelBytes = null;
                 await _settings.SaveCompareExcelPathAsync(nativePath);
                 _statusMsg = Loc["COMPARE_LOADING_EXCEL"];
                 // Shows the loading status before the read, which can take a while.
@@ -922,6 +923,7 @@ public class Compare : ComponentBase, IDisposable
         _currentStorageKey = null;
         _displayName = null;
         _fromCache = false;
+        _excelBytes = null;
         _rows.Clear();
         _snackbar.Add("Excel cache slettet.", Severity.Info);
     }
@@ -1031,6 +1033,8 @@ public class Compare : ComponentBase, IDisposable
             // The previous workbook is disposed before being replaced, so only one is held at a
             // time. Dispose also releases it when the page goes away.
             _inputBook?.Dispose();
+            _inputBook = null;
+            _modelRows = [];
             // Opening the workbook runs on a pool thread to keep the UI responsive.
             _inputBook = await Task.Run(() => new ExcelInputBook(bytes));
             RefreshModelRows();
