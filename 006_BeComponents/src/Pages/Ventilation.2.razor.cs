@@ -71,7 +71,9 @@ public partial class Ventilation : BePageBase
                     // once, after correction.
                     help.AddComponentParameter(11, "OnBlur", EventCallback.Factory.Create<FocusEventArgs>(this, _ =>
                     {
-                        setValue(Validation.Correct(getValue(), limit));
+                        var corrected = Validation.Correct(getValue(), limit);
+                        RecordField(Loc[fieldId], getValue().ToString(format), corrected.ToString(format), vent.Uid, "VENTILATION", key, getValue().ToString(CultureInfo.InvariantCulture), corrected.ToString(CultureInfo.InvariantCulture));
+                        setValue(corrected);
                         FlushEdit();
                         Changed();
                     }));
