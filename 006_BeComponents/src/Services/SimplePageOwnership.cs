@@ -66,11 +66,12 @@ public sealed class SimplePageOwnership : IPageOwnership
         // duplicate them.
         foreach (var type in _elementTypes)
             root.Elements(type).Remove();
-        foreach (var (hasChild, value) in parentRefs)
+        foreach (var (nodeName, hasChild) in _parentRefs)
         {
-            // The target is the first element anywhere in the tree that has this child, so it need
-            // not be the node named at capture.
-            var parent = root.Descendants().FirstOrDefault(e => e.Element(hasChild) != null);
+            if (!parentRefs.TryGetValue(hasChild, out var value))
+                continue;
+            // The target is the first root child with the node name used at capture.
+            var parent = root.Elements(nodeName).FirstOrDefault();
             parent?.SetElementValue(hasChild, value);
         }
         foreach (var (_, xml) in elements)
