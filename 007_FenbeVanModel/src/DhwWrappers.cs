@@ -191,25 +191,25 @@ public sealed class DhwPipeWrapper : WrapperBase
         // A tube_len of exactly 0 falls back to len, so an explicit zero beside a legacy len reads
         // as the legacy value.
         get { var p = ParseDouble(_el.Element("tube_len")?.Value); return p == 0 ? ParseDouble(_el.Element("len")?.Value) : p; }
-        // Writes to len when that legacy element exists, otherwise to tube_len. The getter prefers
-        // tube_len, so a file holding both can read a value other than the one just written.
-        set { if (_el.Element("len") != null) _el.SetElementValue("len", value.ToString(Inv)); else _el.SetElementValue("tube_len", value.ToString(Inv)); }
+        // Writes to len when that legacy element exists, and to tube_len when it exists or len is
+        // absent, so a file holding both reads back the value just written.
+        set { if (_el.Element("len") != null) _el.SetElementValue("len", value.ToString(Inv)); if (_el.Element("tube_len") != null || _el.Element("len") == null) _el.SetElementValue("tube_len", value.ToString(Inv)); }
     }
 
     /// <summary>Linear loss Ψ (W/(m·b)) — <c>tube_psi</c> (legacy <c>psi</c>).</summary>
     public double Psi
     {
-        // Same rule as Length: a tube_psi of 0 or missing falls back to psi.
+        // Same rules as Length: a tube_psi of 0 or missing falls back to psi.
         get { var p = ParseDouble(_el.Element("tube_psi")?.Value); return p == 0 ? ParseDouble(_el.Element("psi")?.Value) : p; }
-        set { if (_el.Element("psi") != null) _el.SetElementValue("psi", value.ToString(Inv)); else _el.SetElementValue("tube_psi", value.ToString(Inv)); }
+        set { if (_el.Element("psi") != null) _el.SetElementValue("psi", value.ToString(Inv)); if (_el.Element("tube_psi") != null || _el.Element("psi") == null) _el.SetElementValue("tube_psi", value.ToString(Inv)); }
     }
 
     /// <summary>b-factor — <c>tube_b</c> (legacy <c>b</c>).</summary>
     public double BFactor
     {
-        // Same rule as Length: a tube_b of 0 or missing falls back to b.
+        // Same rules as Length: a tube_b of 0 or missing falls back to b.
         get { var p = ParseDouble(_el.Element("tube_b")?.Value); return p == 0 ? ParseDouble(_el.Element("b")?.Value) : p; }
-        set { if (_el.Element("b") != null) _el.SetElementValue("b", value.ToString(Inv)); else _el.SetElementValue("tube_b", value.ToString(Inv)); }
+        set { if (_el.Element("b") != null) _el.SetElementValue("b", value.ToString(Inv)); if (_el.Element("tube_b") != null || _el.Element("b") == null) _el.SetElementValue("tube_b", value.ToString(Inv)); }
     }
 
     private static double ParseDouble(string? s, double @default = 0.0) =>
