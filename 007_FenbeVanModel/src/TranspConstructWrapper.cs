@@ -72,7 +72,7 @@ public sealed class TranspConstructWrapper : WrapperBase
         var t = (value ?? "").Trim();
         if (t.Length == 0) return t;
         // Numeric input is stored normalized, so "-45" becomes "315".
-        if (double.TryParse(t, NumberStyles.Any, Inv, out var deg))
+        if (double.TryParse(t.Replace(',', '.'), NumberStyles.Float, Inv, out var deg))
             return Normalize(deg).ToString("0.#", Inv);
         return t.ToLowerInvariant();
     }
