@@ -27,6 +27,18 @@ public class ModelInputTests
     }
 
     [Fact]
+    public void A_text_cell_with_a_decimal_comma_matches_its_number_and_an_empty_text_cell_is_missing()
+    {
+        using var book = new ExcelInputBook(Book.Write(("Vent", [("C7", 150.0), ("E7", "0,3")])));
+
+        var rows = ModelInputComparer.Compare(Model(), book).Where(r => r.Group == "Ventilation").ToList();
+        Assert.Equal(DiffStatus.Match, Assert.Single(rows, r => r.Field == "qvm").Status);
+        var name = Assert.Single(rows, r => r.ModelValue == "Hele huset");
+        Assert.Equal(DiffStatus.Missing, name.Status);
+        Assert.Null(name.ApplyToModel);
+    }
+
+    [Fact]
     public void Writing_a_model_fills_its_cells_and_clears_rows_left_from_another_building()
     {
         using var book = new ExcelInputBook(Book.Write(("Vent", [("B7", "Gammel"), ("B8", "Gammel 2"), ("E8", 9.0)])));

@@ -29,6 +29,14 @@ public class ResultCompareTests
     }
 
     [Fact]
+    public void A_reference_cell_written_as_text_reads_a_single_comma_as_the_decimal_mark()
+    {
+        using var book = new MemoryStream(Book.Write(("RESULTAT", [("Q81", "100,1"), ("Q82", "1,234.5")])));
+        var (cells, _) = ComparisonService.ReadAllMappedCellsWithDiagnostics(book);
+        Assert.Equal((100.1, 1234.5), (cells["RESULTAT!Q81"], cells["RESULTAT!Q82"]));
+    }
+
+    [Fact]
     public void A_mapping_line_with_too_few_fields_is_skipped_and_defaults_fill_the_rest()
     {
         var m = MappingLoader.LoadMappingFromString("# header\nt1|r1|RESULTAT|Q1\nbad|line|only\r\nt2 | r2 | S | B2 | Tekst | key");

@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using System.Text;
+using System.Xml.Linq;
 using BeCalc.Calculation;
 using BeCalc.Model;
 using DataHub;
@@ -24,6 +25,13 @@ public class ParserAndClimateTests
         Assert.Equal(0.3, Assert.Single(m.Ventilations).MechVentFlow);
         var boiler = Assert.Single(m.Boilers);
         Assert.Equal(("gas", 0.96), (boiler.FuelType, boiler.FullNgn));
+    }
+
+    [Fact]
+    public void A_window_without_orientation_faces_south_and_a_Swedish_east_letter_reads_as_east()
+    {
+        Assert.Equal(180, Window.FromXElement(new XElement("WINDOW"), []).OrientationDegrees);
+        Assert.Equal(135, Window.FromXElement(new XElement("WINDOW", new XElement("orient", "SÖ")), []).OrientationDegrees);
     }
 
     [Fact]

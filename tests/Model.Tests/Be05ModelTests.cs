@@ -28,6 +28,12 @@ public class Be05ModelTests
     }
 
     [Fact]
+    public void An_orientation_typed_with_a_decimal_comma_is_stored_as_those_degrees()
+    {
+        Assert.Equal("22.5", TranspConstructWrapper.ToModelOrientation("22,5"));
+    }
+
+    [Fact]
     public async Task An_upload_stream_is_read_asynchronously_only()
     {
         var bytes = await File.ReadAllBytesAsync(Path.Combine(AppContext.BaseDirectory, "sample.bex"));
