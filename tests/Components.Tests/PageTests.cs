@@ -126,6 +126,20 @@ public class PageTests
     }
 
     [Fact]
+    public async Task A_value_typed_past_its_limit_is_corrected_on_leaving_the_field_and_undone_without_a_conflict()
+    {
+        await using var ctx = PageHost.Start(out var state);
+        var cut = ctx.Page(typeof(Ventilation));
+
+        var field = cut.FindAll(".mud-input-control").Last(e => e.TextContent.Contains(ctx.Text("FIELD_VENT_HR_EFF"))).QuerySelector("input")!;
+        field.Change("5");
+        field.Blur();
+        Assert.Equal(1, state.Model!.Ventilations[0].HeatRecoveryEff);
+        cut.Undo();
+        Assert.Equal(0.85, state.Model!.Ventilations[0].HeatRecoveryEff);
+    }
+
+    [Fact]
     public async Task Compare_page_compares_the_model_with_an_input_book_and_takes_a_value_from_it()
     {
         await using var ctx = PageHost.Start(out var state);
