@@ -260,7 +260,12 @@ namespace BeComponents.Pages
                     help.AddComponentParameter(8, "Format", "F0");
                     help.AddComponentParameter(9, "Error", Validation.IsInvalid(bld.Rotation, BuildingLimits.Rotation));
                     help.AddComponentParameter(10, "ErrorText", Validation.GetErrorText(bld.Rotation, BuildingLimits.Rotation));
-                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() => bld.Rotation = Validation.Correct(bld.Rotation, BuildingLimits.Rotation)));
+                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() =>
+                    {
+                        var corrected = Validation.Correct(bld.Rotation, BuildingLimits.Rotation);
+                        RecBldDbl(Loc["FIELD_ROTATION"], "rotation", "F0", corrected, bld.Rotation);
+                        bld.Rotation = corrected;
+                    }));
                     help.CloseComponent();
                 }));
             });
@@ -281,7 +286,12 @@ namespace BeComponents.Pages
                     help.AddComponentParameter(8, "Format", "F0");
                     help.AddComponentParameter(9, "Error", Validation.IsInvalid(bld.HeatedArea, BuildingLimits.HeatedArea));
                     help.AddComponentParameter(10, "ErrorText", Validation.GetErrorText(bld.HeatedArea, BuildingLimits.HeatedArea));
-                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() => bld.HeatedArea = Validation.Correct(bld.HeatedArea, BuildingLimits.HeatedArea)));
+                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() =>
+                    {
+                        var corrected = Validation.Correct(bld.HeatedArea, BuildingLimits.HeatedArea);
+                        RecBldDbl(Loc["FIELD_HEATED_AREA"], "ae", "F0", corrected, bld.HeatedArea);
+                        bld.HeatedArea = corrected;
+                    }));
                     help.CloseComponent();
                 }));
                 // The heated basement area is recorded under "ae3" and the other area under "ae2".
@@ -300,7 +310,12 @@ namespace BeComponents.Pages
                     help.AddComponentParameter(8, "Format", "F0");
                     help.AddComponentParameter(9, "Error", Validation.IsInvalid(bld.HeatedBasement, BuildingLimits.HeatedBasement));
                     help.AddComponentParameter(10, "ErrorText", Validation.GetErrorText(bld.HeatedBasement, BuildingLimits.HeatedBasement));
-                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() => bld.HeatedBasement = Validation.Correct(bld.HeatedBasement, BuildingLimits.HeatedBasement)));
+                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() =>
+                    {
+                        var corrected = Validation.Correct(bld.HeatedBasement, BuildingLimits.HeatedBasement);
+                        RecBldDbl(Loc["FIELD_HEATED_BASEMENT"], "ae3", "F0", corrected, bld.HeatedBasement);
+                        bld.HeatedBasement = corrected;
+                    }));
                     help.AddComponentParameter(12, "id", "Hello");
                     help.CloseComponent();
                 }));
@@ -322,7 +337,12 @@ namespace BeComponents.Pages
                     help.AddComponentParameter(8, "Format", "F0");
                     help.AddComponentParameter(9, "Error", Validation.IsInvalid(bld.OtherArea, BuildingLimits.OtherArea));
                     help.AddComponentParameter(10, "ErrorText", Validation.GetErrorText(bld.OtherArea, BuildingLimits.OtherArea));
-                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() => bld.OtherArea = Validation.Correct(bld.OtherArea, BuildingLimits.OtherArea)));
+                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() =>
+                    {
+                        var corrected = Validation.Correct(bld.OtherArea, BuildingLimits.OtherArea);
+                        RecBldDbl(Loc["FIELD_OTHER_AREA"], "ae2", "F0", corrected, bld.OtherArea);
+                        bld.OtherArea = corrected;
+                    }));
                     help.CloseComponent();
                 }));
                 RenderItem(grid, 4, 6, item => RenderFieldHelp(item, 0, "FIELD_GROSS_AREA", help =>
@@ -359,7 +379,12 @@ namespace BeComponents.Pages
                     help.AddComponentParameter(8, "Format", "F0");
                     help.AddComponentParameter(9, "Error", Validation.IsInvalid(bld.FootprintArea, BuildingLimits.FootprintArea));
                     help.AddComponentParameter(10, "ErrorText", Validation.GetErrorText(bld.FootprintArea, BuildingLimits.FootprintArea));
-                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() => bld.FootprintArea = Validation.Correct(bld.FootprintArea, BuildingLimits.FootprintArea)));
+                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() =>
+                    {
+                        var corrected = Validation.Correct(bld.FootprintArea, BuildingLimits.FootprintArea);
+                        RecBldDbl(Loc["FIELD_FOOTPRINT_AREA"], "ae4", "F0", corrected, bld.FootprintArea);
+                        bld.FootprintArea = corrected;
+                    }));
                     help.CloseComponent();
                 }));
                 RenderItem(grid, 4, 6, item => RenderFieldHelp(item, 0, "FIELD_HEAT_CAPACITY", help =>
@@ -376,7 +401,12 @@ namespace BeComponents.Pages
                     help.AddComponentParameter(8, "Format", "F0");
                     help.AddComponentParameter(9, "Error", Validation.IsInvalid(bld.HeatCapacity, BuildingLimits.HeatCapacity));
                     help.AddComponentParameter(10, "ErrorText", Validation.GetErrorText(bld.HeatCapacity, BuildingLimits.HeatCapacity));
-                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() => bld.HeatCapacity = Validation.Correct(bld.HeatCapacity, BuildingLimits.HeatCapacity)));
+                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() =>
+                    {
+                        var corrected = Validation.Correct(bld.HeatCapacity, BuildingLimits.HeatCapacity);
+                        RecBldDbl(Loc["FIELD_HEAT_CAPACITY"], "heat_cap", "F0", corrected, bld.HeatCapacity);
+                        bld.HeatCapacity = corrected;
+                    }));
                     help.CloseComponent();
                 }));
                 // The footprint alert is shown only when the building reports that its footprint
@@ -414,7 +444,12 @@ namespace BeComponents.Pages
                     help.AddComponentParameter(8, "Format", "F0");
                     help.AddComponentParameter(9, "Error", Validation.IsInvalid(bld.UsageHoursPerWeek, BuildingLimits.UsageHoursPerWeek));
                     help.AddComponentParameter(10, "ErrorText", Validation.GetErrorText(bld.UsageHoursPerWeek, BuildingLimits.UsageHoursPerWeek));
-                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() => bld.UsageHoursPerWeek = Validation.Correct(bld.UsageHoursPerWeek, BuildingLimits.UsageHoursPerWeek)));
+                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() =>
+                    {
+                        var corrected = Validation.Correct(bld.UsageHoursPerWeek, BuildingLimits.UsageHoursPerWeek);
+                        RecBldDbl(Loc["FIELD_USAGE_HOURS"], "tb", "F0", corrected, bld.UsageHoursPerWeek);
+                        bld.UsageHoursPerWeek = corrected;
+                    }));
                     help.CloseComponent();
                 }));
                 // The start and end hours are int fields with their own limits. Each one is
@@ -432,7 +467,12 @@ namespace BeComponents.Pages
                     }));
                     help.AddComponentParameter(9, "Error", Validation.IsInvalid(bld.StartHour, BuildingLimits.StartHour));
                     help.AddComponentParameter(10, "ErrorText", Validation.GetErrorText(bld.StartHour, BuildingLimits.StartHour));
-                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() => bld.StartHour = Validation.Correct(bld.StartHour, BuildingLimits.StartHour)));
+                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() =>
+                    {
+                        var corrected = Validation.Correct(bld.StartHour, BuildingLimits.StartHour);
+                        RecBldInt(Loc["FIELD_START_HOUR"], "start_time", corrected, bld.StartHour);
+                        bld.StartHour = corrected;
+                    }));
                     help.CloseComponent();
                 }));
                 RenderItem(grid, 8, 4, item => RenderFieldHelp(item, 0, "FIELD_END_HOUR", help =>
@@ -448,7 +488,12 @@ namespace BeComponents.Pages
                     }));
                     help.AddComponentParameter(9, "Error", Validation.IsInvalid(bld.EndHour, BuildingLimits.EndHour));
                     help.AddComponentParameter(10, "ErrorText", Validation.GetErrorText(bld.EndHour, BuildingLimits.EndHour));
-                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() => bld.EndHour = Validation.Correct(bld.EndHour, BuildingLimits.EndHour)));
+                    help.AddComponentParameter(11, "OnBlur", CorrectOnBlur(() =>
+                    {
+                        var corrected = Validation.Correct(bld.EndHour, BuildingLimits.EndHour);
+                        RecBldInt(Loc["FIELD_END_HOUR"], "end_time", corrected, bld.EndHour);
+                        bld.EndHour = corrected;
+                    }));
                     help.CloseComponent();
                 }));
             });

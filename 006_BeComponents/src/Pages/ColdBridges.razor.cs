@@ -263,7 +263,12 @@ public class ColdBridges : BePageBase
                 // Validation.Correct brings an out-of-range length back into
                 // BuildingLimits.CBLength when the field loses focus. FlushEdit then commits the
                 // corrected value.
-                cb.Length = Validation.Correct(cb.Length, BuildingLimits.CBLength);
+                var corrected = Validation.Correct(cb.Length, BuildingLimits.CBLength);
+                RecordField(Loc["FIELD_CB_LENGTH"], cb.Length.ToString("F2"), corrected.ToString("F2"),
+                    cb.Uid, "COLD_BRIDGE", "area",
+                    cb.Length.ToString(CultureInfo.InvariantCulture),
+                    corrected.ToString(CultureInfo.InvariantCulture));
+                cb.Length = corrected;
                 FlushEdit();
                 Changed();
             });
@@ -288,7 +293,12 @@ public class ColdBridges : BePageBase
             Validation.GetErrorText(cb.PsiValue, BuildingLimits.PsiValue),
             () =>
             {
-                cb.PsiValue = Validation.Correct(cb.PsiValue, BuildingLimits.PsiValue);
+                var corrected = Validation.Correct(cb.PsiValue, BuildingLimits.PsiValue);
+                RecordField(Loc["FIELD_CB_PSI"], cb.PsiValue.ToString("F3"), corrected.ToString("F3"),
+                    cb.Uid, "COLD_BRIDGE", "u",
+                    cb.PsiValue.ToString(CultureInfo.InvariantCulture),
+                    corrected.ToString(CultureInfo.InvariantCulture));
+                cb.PsiValue = corrected;
                 FlushEdit();
                 Changed();
             });
@@ -313,7 +323,12 @@ public class ColdBridges : BePageBase
             Validation.GetErrorText(cb.BFactor, BuildingLimits.BFactor),
             () =>
             {
-                cb.BFactor = Validation.Correct(cb.BFactor, BuildingLimits.BFactor);
+                var corrected = Validation.Correct(cb.BFactor, BuildingLimits.BFactor);
+                RecordField(Loc["FIELD_OPAQUE_B"], cb.BFactor.ToString("F2"), corrected.ToString("F2"),
+                    cb.Uid, "COLD_BRIDGE", "has_b",
+                    cb.BFactor.ToString(CultureInfo.InvariantCulture),
+                    corrected.ToString(CultureInfo.InvariantCulture));
+                cb.BFactor = corrected;
                 FlushEdit();
                 Changed();
             });

@@ -436,7 +436,11 @@ public partial class HeatPump : BePageBase
                 {
                     // Correct brings an out-of-range magnitude back inside the HpFraction limits
                     // before the pending edit is flushed.
-                    hp.FractionMagnitude = Validation.Correct(hp.FractionMagnitude, BuildingLimits.HpFraction);
+                    var before = hp.Fraction;
+                    var corrected = Validation.Correct(hp.FractionMagnitude, BuildingLimits.HpFraction);
+                    hp.FractionMagnitude = corrected;
+                    RecordField(Loc["FIELD_HP_FRACTION"].Value, Math.Abs(before).ToString("F2"), corrected.ToString("F2"), hp.Uid, "HEAT_PUMP", "a_frac",
+                        before.ToString(CultureInfo.InvariantCulture), hp.Fraction.ToString(CultureInfo.InvariantCulture));
                     FlushEdit();
                     Changed();
                 }));
@@ -602,7 +606,10 @@ public partial class HeatPump : BePageBase
                                 // assigned back so the change goes through the TSource setter, the
                                 // same way as in ValueChanged.
                                 var values = hp.TSource;
+                                var before = string.Join(";", values.Select(x => x.ToString(CultureInfo.InvariantCulture)));
                                 values[index] = Validation.Correct(values[index], BuildingLimits.TSource);
+                                var after = string.Join(";", values.Select(x => x.ToString(CultureInfo.InvariantCulture)));
+                                RecordField(Loc["FIELD_HP_TSOURCE"].Value, before, after, hp.Uid, "HEAT_PUMP", "t_source", before, after);
                                 hp.TSource = values;
                                 FlushEdit();
                                 Changed();
@@ -657,7 +664,10 @@ public partial class HeatPump : BePageBase
                 {
                     // The numeric fields flush only on blur, after correction. The select, the
                     // checkbox and the name flush as soon as they change.
-                    comp.TempDiffCold = Validation.Correct(comp.TempDiffCold, BuildingLimits.HpTdifCold);
+                    var corrected = Validation.Correct(comp.TempDiffCold, BuildingLimits.HpTdifCold);
+                    RecordField(Loc[labelKey].Value, comp.TempDiffCold.ToString("F1"), corrected.ToString("F1"), comp.Uid, "VP_COMP", "tdif_cold",
+                        comp.TempDiffCold.ToString(CultureInfo.InvariantCulture), corrected.ToString(CultureInfo.InvariantCulture));
+                    comp.TempDiffCold = corrected;
                     FlushEdit();
                     Changed();
                 }));

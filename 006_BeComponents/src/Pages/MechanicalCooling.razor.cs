@@ -377,7 +377,11 @@ public class MechanicalCooling : BePageBase
                     // then is the edit flushed. Typing alone records the change but does not
                     // flush, so an out-of-range value can show an error while the user is still
                     // typing.
-                    setValue(correct(getValue()));
+                    var old = getValue();
+                    var corrected = correct(old);
+                    RecordField(Loc[fieldId].Value, old.ToString(format), corrected.ToString(format), cool.Uid, "COOLING", column,
+                        old.ToString(CultureInfo.InvariantCulture), corrected.ToString(CultureInfo.InvariantCulture));
+                    setValue(corrected);
                     FlushEdit();
                     Changed();
                 }));

@@ -364,7 +364,10 @@ namespace BeComponents.Pages
                     help.AddComponentParameter(17, "ErrorText", errorText(get()));
                     help.AddComponentParameter(18, "OnBlur", EventCallback.Factory.Create<FocusEventArgs>(this, _ =>
                     {
-                        set(correct(get()));
+                        var corrected = correct(get());
+                        RecordField((string)Loc[fieldId], get().ToString(format), corrected.ToString(format), pv.Uid, "PV_CELL", key,
+                            get().ToString(CultureInfo.InvariantCulture), corrected.ToString(CultureInfo.InvariantCulture));
+                        set(corrected);
                         FlushEdit();
                         Changed();
                     }));

@@ -371,7 +371,10 @@ public class Shadows : BePageBase
             builder.AddComponentParameter(9, "ErrorText", errorText(get(item)));
             builder.AddComponentParameter(10, "OnBlur", EventCallback.Factory.Create<FocusEventArgs>(this, _ =>
             {
-                set(item, correct(get(item)));
+                var corrected = correct(get(item));
+                RecordField((string)Loc[fieldId], get(item).ToString(format), corrected.ToString(format), item.Uid, "SHADING", column,
+                    get(item).ToString(CultureInfo.InvariantCulture), corrected.ToString(CultureInfo.InvariantCulture));
+                set(item, corrected);
                 FlushEdit();
                 Changed();
             }));

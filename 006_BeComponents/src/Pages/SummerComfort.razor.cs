@@ -210,7 +210,12 @@ public class SummerComfort : BePageBase
                         RecordRoomField(room, "FIELD_HR_AREA", "area", "F1", room.Area, v);
                         room.Area = v;
                     },
-                    () => room.Area = Validation.Correct(room.Area, BuildingLimits.HrArea)));
+                    () =>
+                    {
+                        var corrected = Validation.Correct(room.Area, BuildingLimits.HrArea);
+                        RecordRoomField(room, "FIELD_HR_AREA", "area", "F1", room.Area, corrected);
+                        room.Area = corrected;
+                    }));
                 RenderFieldHelp(card, "FIELD_HR_HEAT_CAP", null, field => RenderNumberField(field, "FIELD_HR_HEAT_CAP",
                     room.HeatCapacity, "F1", BuildingLimits.HrHeatCapacity,
                     v =>
@@ -218,7 +223,12 @@ public class SummerComfort : BePageBase
                         RecordRoomField(room, "FIELD_HR_HEAT_CAP", "heat_cap", "F1", room.HeatCapacity, v);
                         room.HeatCapacity = v;
                     },
-                    () => room.HeatCapacity = Validation.Correct(room.HeatCapacity, BuildingLimits.HrHeatCapacity),
+                    () =>
+                    {
+                        var corrected = Validation.Correct(room.HeatCapacity, BuildingLimits.HrHeatCapacity);
+                        RecordRoomField(room, "FIELD_HR_HEAT_CAP", "heat_cap", "F1", room.HeatCapacity, corrected);
+                        room.HeatCapacity = corrected;
+                    },
                     helperKey: "HELP_HR_HEAT_CAP"));
             });
             RenderRoomColumn(grid, card =>
@@ -230,7 +240,12 @@ public class SummerComfort : BePageBase
                         RecordRoomField(room, "FIELD_HR_VENT_BASIC", "vent_basic", "F2", room.VentBasic, v);
                         room.VentBasic = v;
                     },
-                    () => room.VentBasic = Validation.Correct(room.VentBasic, BuildingLimits.HrVentFlow)));
+                    () =>
+                    {
+                        var corrected = Validation.Correct(room.VentBasic, BuildingLimits.HrVentFlow);
+                        RecordRoomField(room, "FIELD_HR_VENT_BASIC", "vent_basic", "F2", room.VentBasic, corrected);
+                        room.VentBasic = corrected;
+                    }));
                 RenderFieldHelp(card, "FIELD_HR_VENT_DAY", BuildingLimits.HrVentFlowDay, field => RenderNumberField(field, "FIELD_HR_VENT_DAY",
                     room.VentDay, "F2", BuildingLimits.HrVentFlowDay,
                     v =>
@@ -244,7 +259,9 @@ public class SummerComfort : BePageBase
                     },
                     () =>
                     {
-                        room.VentDay = Validation.Correct(room.VentDay, BuildingLimits.HrVentFlowDay);
+                        var corrected = Validation.Correct(room.VentDay, BuildingLimits.HrVentFlowDay);
+                        RecordRoomField(room, "FIELD_HR_VENT_DAY", "vent_day", "F2", room.VentDay, corrected);
+                        room.VentDay = corrected;
                         // The evening rate is copied after correction, so it gets the clamped day
                         // value rather than the raw input, which keeps the day and evening rates
                         // equal after a blur.
@@ -257,7 +274,12 @@ public class SummerComfort : BePageBase
                         RecordRoomField(room, "FIELD_HR_VENT_NIGHT", "vent_night", "F2", room.VentNight, v);
                         room.VentNight = v;
                     },
-                    () => room.VentNight = Validation.Correct(room.VentNight, BuildingLimits.HrVentFlowNight),
+                    () =>
+                    {
+                        var corrected = Validation.Correct(room.VentNight, BuildingLimits.HrVentFlowNight);
+                        RecordRoomField(room, "FIELD_HR_VENT_NIGHT", "vent_night", "F2", room.VentNight, corrected);
+                        room.VentNight = corrected;
+                    },
                     cssClass: null));
             });
         }));

@@ -228,7 +228,9 @@ public partial class Ventilation : BePageBase
         cell.AddComponentParameter(9, "ErrorText", Validation.GetErrorText(get(item), limit));
         cell.AddComponentParameter(10, "OnBlur", EventCallback.Factory.Create<FocusEventArgs>(this, _ =>
         {
-            set(item, Validation.Correct(get(item), limit));
+            var corrected = Validation.Correct(get(item), limit);
+            RecordField(Loc[fieldKey], get(item).ToString(format), corrected.ToString(format), item.Uid, "VENTILATION", column, get(item).ToString(CultureInfo.InvariantCulture), corrected.ToString(CultureInfo.InvariantCulture));
+            set(item, corrected);
             FlushEdit();
             Changed();
         }));

@@ -360,9 +360,13 @@ namespace BeComponents.Pages
                 b.AddComponentParameter(15, "OnBlur", EventCallback.Factory.Create<FocusEventArgs>(this, (FocusEventArgs _) =>
                 {
                     // On leaving the field the value is replaced by the corrected one, so the
-                    // model ends up inside the allowed range. The corrected value is set directly,
-                    // without RecordField, so this correction gets no undo entry of its own.
-                    setValue(corrected());
+                    // model ends up inside the allowed range. RecordField merges the corrected value
+                    // into this field's pending edit, so the committed entry ends at that value.
+                    var old = getValue();
+                    var correctedValue = corrected();
+                    RecordField(L(fieldId), old.ToString(format), correctedValue.ToString(format), wm.Uid, "WIND_MILL", itemId,
+                        old.ToString(CultureInfo.InvariantCulture), correctedValue.ToString(CultureInfo.InvariantCulture));
+                    setValue(correctedValue);
                     // FlushEdit runs only after the correction, so the pending edit is closed over
                     // the final value rather than the raw typed one.
                     FlushEdit();
