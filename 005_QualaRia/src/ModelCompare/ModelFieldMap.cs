@@ -218,7 +218,7 @@ public static partial class ModelFieldMap
 
     /// <summary>
     /// The specs of every kept part for one layout. The hot-water, heater and battery cells sit on
-    /// the main sheet "Hoved", where the heat-pump components (ModelFieldMap.3.cs) also sit.
+    /// the main sheet "Hoved", where the heat-pump components (ModelFieldMap.ScalarsAndRows.cs) also sit.
     /// </summary>
     private static IReadOnlyList<EntitySpec> Build(BeLayout layout) =>
     [

@@ -115,7 +115,7 @@ public static partial class ModelFieldMap
         ],
     };
 
-    // Left out: zone, usage and lighting specs that compete with ModelFieldMap.2.cs's fuller InternSpecsOld/New and LightFields.
+    // Left out: zone, usage and lighting specs that compete with ModelFieldMap.VentAndIntern.cs's fuller InternSpecsOld/New and LightFields.
 #if KEEP_OUT_DUPLICATE
     // ------- Zoner: rows 6+ ----------------------------------------------------
     private static EntitySpec ZoneSpec(string t) => new EntitySpec<ZoneRow>
