@@ -3,7 +3,7 @@ using BeCalc.Model;
 namespace BeCalc.Calculation;
 
 /// <summary>
-/// Cooling demand calculation — P.8, issue #56.
+/// Cooling demand calculation.
 ///
 /// Additional cooling:
 ///   QCool        = 1000   * ClDem * AdditionalCooling * ElDem   (electricity)

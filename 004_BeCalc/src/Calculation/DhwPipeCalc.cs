@@ -6,7 +6,7 @@ using BeCalc.Results;
 namespace BeCalc.Calculation;
 
 /// <summary>
-/// DHW pipe system and pump electricity — issues #57, #58, #59.
+/// DHW pipe system and pump electricity.
 ///
 /// This file provides shared helpers for pipe loss, tank heat loss
 /// and DHW pump electricity.
