@@ -6,7 +6,7 @@ using BeCalc.Results;
 namespace BeCalc.Calculation;
 
 /// <summary>
-/// Boiler (Panna) consumption calculation — issues #53, #54, #64.
+/// Boiler (Panna) consumption calculation.
 ///
 /// Central boiler (HeatSupply=Boiler):
 ///   QBlDel = QHdHt + QHwDkBo
@@ -306,17 +306,17 @@ public static class BoilerCalc
         if (model.HeatDistributions.Count > 0)
         {
             var dist = model.HeatDistributions[0];
-            double i31 = HeatDistributionCalc.FracHDout(model.Building, climate, m);
-            double xj33 = toh + i31 * (dist.InletTemp - toh);
+            double fracHdOut = HeatDistributionCalc.FracHDout(model.Building, climate, m);
+            double scaledInletTemp = toh + fracHdOut * (dist.InletTemp - toh);
             // Flow temperature is 5 K above the higher of the scaled distribution temperature and
             // the setpoint. Example: setpoint 21, inlet 60 with fraction 0.5 gives 45.5.
-            tfht = xj33 > toh ? xj33 + 5 : toh + 5;
+            tfht = scaledInletTemp > toh ? scaledInletTemp + 5 : toh + 5;
         }
         if ((model.Building.HeatSupply == HeatSupplyType.DistrictHeat)
-            && model.DistrictExchanger is { } dist2)
+            && model.DistrictExchanger is { } exchanger)
         {
             // For district heat the exchanger minimum temperature acts as a floor.
-            if (dist2.MinTemp > tfht) tfht = dist2.MinTemp;
+            if (exchanger.MinTemp > tfht) tfht = exchanger.MinTemp;
         }
         return tfht;
     }

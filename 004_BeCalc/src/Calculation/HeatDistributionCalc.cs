@@ -147,14 +147,14 @@ public static class HeatDistributionCalc
             // Outdoor compensation: forward = Θi + (design_fwd − Θi) × FracHDout
             // For TubeType=1 (flow-return), return also gets compensated
             // For TubeType=0 (forward), return = forward minus design dT
-            double frac33 = FracHDout(model.Building, climate, m);
+            double fracHdOut = FracHDout(model.Building, climate, m);
             // E.g. design forward 70, setpoint 20, fraction 0.5 gives 20 + 50·0.5 = 45.
-            effFwd = thInt + (hd.InletTemp - thInt) * frac33;
+            effFwd = thInt + (hd.InletTemp - thInt) * fracHdOut;
             if (effFwd < thInt) effFwd = thInt;
 
             if (hd.TubeType == 1)
             {
-                effRet = thInt + (hd.ReturnTemp - thInt) * frac33;
+                effRet = thInt + (hd.ReturnTemp - thInt) * fracHdOut;
                 if (effRet < thInt) effRet = thInt;
             }
             else

@@ -23,9 +23,9 @@ public static class OvertemperatureCalc
         var hr = model.HeatedRoom;
         if (hr == null) return;
 
-        double areaTemp = hr.Area;
+        double roomArea = hr.Area;
         // A room with no area cannot be normalised, so the results are left unset.
-        if (areaTemp <= Delta) return;
+        if (roomArea <= Delta) return;
 
         double heatedArea = model.Building.HeatedArea + TopFrac * model.Building.HeatedBasement;
         // The area is floored at Delta so that the divisions below cannot be by zero.
@@ -34,11 +34,11 @@ public static class OvertemperatureCalc
         double htIndi = HeatLossCalc.HtTransparent(model.Windows) / heatedArea;
         double htOpaq = (HeatLossCalc.HtOpaque(model.OpaqueConstructions) + HeatLossCalc.HtColdBridge(model.ColdBridges)) / heatedArea;
         // The room's own heat capacity is used when given; otherwise the building value is used.
-        double h1Temp = hr.HeatCapacity > 0 ? hr.HeatCapacity : model.Building.HeatCapacity;
+        double heatCapacity = hr.HeatCapacity > 0 ? hr.HeatCapacity : model.Building.HeatCapacity;
         double setp = model.Building.HeatingSetpoint;
-        double ventBasicTemp = hr.VentBasic;
-        double ventDayTemp = hr.VentDay;
-        double ventNightTemp = hr.VentNight;
+        double ventBasic = hr.VentBasic;
+        double ventDay = hr.VentDay;
+        double ventNight = hr.VentNight;
 
         // Per-month solar gain factor: room gain per m² and per W/m² of global irradiance.
         var sgm = new double[12];
@@ -48,7 +48,7 @@ public static class OvertemperatureCalc
             // Solar gain converted to W for the temperature calculation
             double qsTotal = SolarGainsCalc.QsOvertemp(model, climate, m) * 1000;
             // Months with no irradiance get a gain factor of 0, so there is no division by zero.
-            sgm[m] = gw > Delta ? qsTotal / areaTemp / gw : 0;
+            sgm[m] = gw > Delta ? qsTotal / roomArea / gw : 0;
         }
 
         // Temperature simulation with hourly time steps: room air node coupled to a mass node.
@@ -80,7 +80,7 @@ public static class OvertemperatureCalc
                         mSolarMax = iQsTR_charge;
 
                     // Ventilation: above the summer setpoint, interpolate vent_basic → vent_day/night
-                    double vent = ventBasicTemp;
+                    double vent = ventBasic;
                     // The previous hour's operative temperature drives this ventilation boost. The
                     // boost reaches its full value at 24+2 = 26 °C. Example: tavg 25 gives half
                     // the step.
@@ -88,9 +88,9 @@ public static class OvertemperatureCalc
                     {
                         // Night before hour 9, day from hour 9
                         bool isDay = hr2 >= 9;
-                        double ventTemp = isDay ? ventDayTemp : ventNightTemp;
+                        double ventTarget = isDay ? ventDay : ventNight;
                         double frac = Math.Min(1.0, (tavg - VentSetpSummer) / VentProp);
-                        vent = ventBasicTemp + (ventTemp - ventBasicTemp) * frac;
+                        vent = ventBasic + (ventTarget - ventBasic) * frac;
                     }
 
                     double heatRate = vent * 1.2;
@@ -108,28 +108,28 @@ public static class OvertemperatureCalc
                     t = Math.Max(tmas + ampl, setp);
                     // The mass moves toward the air temperature at HtSurf over the heat capacity
                     // per hour. A very small capacity makes it overshoot.
-                    tmas += (t - tmas) * HtSurf / h1Temp;
-                    double ittt2 = 0.5 * t + 0.5 * tmas;
-                    tavg = ittt2;
+                    tmas += (t - tmas) * HtSurf / heatCapacity;
+                    double operativeTemp = 0.5 * t + 0.5 * tmas;
+                    tavg = operativeTemp;
 
                     // Max/min hourly temp tracking
-                    if (ittt2 > mTempH) mTempH = ittt2;
-                    if (ittt2 < mTempHMin) mTempHMin = ittt2;
-                    mTempSum += ittt2;
+                    if (operativeTemp > mTempH) mTempH = operativeTemp;
+                    if (operativeTemp < mTempHMin) mTempHMin = operativeTemp;
+                    mTempSum += operativeTemp;
                     mHours++;
 
                     // Hour counting
-                    if (ittt2 > CoolingSetp) { hcg++; mH25++; }
-                    if (ittt2 > 26) { hcg26++; mH26++; }
-                    if (ittt2 > 27) { hcg27++; mH27++; }
-                    if (ittt2 > 28) { hcg28++; mH28++; }
-                    if (ittt2 > CoolingSetp)
-                        overtempWh[m] += (ittt2 - CoolingSetp) * (iaRate + heatRate) * areaTemp;
+                    if (operativeTemp > CoolingSetp) { hcg++; mH25++; }
+                    if (operativeTemp > 26) { hcg26++; mH26++; }
+                    if (operativeTemp > 27) { hcg27++; mH27++; }
+                    if (operativeTemp > 28) { hcg28++; mH28++; }
+                    if (operativeTemp > CoolingSetp)
+                        overtempWh[m] += (operativeTemp - CoolingSetp) * (iaRate + heatRate) * roomArea;
                 }
             }
 
             // Mean solar gain per m² of room
-            results.SummerSolarGain[m] = SolarGainsCalc.QsOvertemp(model, climate, m) * 1000 / areaTemp;
+            results.SummerSolarGain[m] = SolarGainsCalc.QsOvertemp(model, climate, m) * 1000 / roomArea;
             results.SummerSolarMax[m] = mSolarMax;
             results.SummerTopMax[m] = mTempH;
             results.SummerTopMean[m] = mHours > 0 ? mTempSum / mHours : setp;

@@ -100,12 +100,12 @@ public static class RenewableEnergyCalc
         }
 
         // ===== Hourly climate sums =====
-        var sumIrr = new double[12];       // heating degree hours below 18 °C
-        var sumIab = new double[12];       // cooling degree hours above 18 °C
-        var sumNight = new double[12];     // hours in use
-        var sumNightSunT = new double[12]; // hours out of use
-        var sumWindLoss = new double[12];  // sum of hourly wind speed
-        var sumRad = new double[12];       // lighting need in use hours
+        var heatingDegreeHours = new double[12];       // heating degree hours below 18 °C
+        var coolingDegreeHours = new double[12];       // cooling degree hours above 18 °C
+        var useHours = new double[12];     // hours in use
+        var idleHours = new double[12]; // hours out of use
+        var windSpeedSum = new double[12];  // sum of hourly wind speed
+        var lightingNeed = new double[12];       // lighting need in use hours
         var sumDark = new double[12];      // hours without global irradiance
 
         double usedHrsWeekly = model.Building.UsageHoursPerWeek;
@@ -113,7 +113,7 @@ public static class RenewableEnergyCalc
         // Number of full use days per week, with the leftover hours going to day wxw. Example: 50
         // h/week at 10 h/day gives wk 5 and 0 leftover hours.
         int wk = (int)(usedHrsDays > Delta ? usedHrsWeekly / usedHrsDays : 0);
-        double usedHrsDaylight = usedHrsWeekly - wk * usedHrsDays;
+        double leftoverUseHours = usedHrsWeekly - wk * usedHrsDays;
         int wxw = wk + 1;
         int startHour = model.Building.StartHour;
         int hr1 = 0;
@@ -131,26 +131,26 @@ public static class RenewableEnergyCalc
                     double iGlob = climate.HourlyGlobalIrr[hr1] / 1000.0;
                     double iWs = climate.HourlyWindSpeed[hr1];
 
-                    if (iTemp < 18.0) sumIrr[m] += 18.0 - iTemp;
-                    if (iTemp > 18.0) sumIab[m] += iTemp - 18.0;
+                    if (iTemp < 18.0) heatingDegreeHours[m] += 18.0 - iTemp;
+                    if (iTemp > 18.0) coolingDegreeHours[m] += iTemp - 18.0;
 
                     // In use: full use days, plus the remaining hours on the following day
                     bool inDay = dw <= wk && model.Building.InUse(hrHour)
-                              || usedHrsDaylight > 0 && dw == wxw && hrHour > startHour && hrHour <= startHour + usedHrsDaylight;
+                              || leftoverUseHours > 0 && dw == wxw && hrHour > startHour && hrHour <= startHour + leftoverUseHours;
                     if (inDay)
                     {
-                        sumNight[m]++;
+                        useHours[m]++;
                         double iDiffuse = climate.HourlyDiffuseIllum[hr1];
                         double lightLevel = iDiffuse < dayExternalLux ? 1.0 - iDiffuse / dayExternalLux : 0;
                         if (lightLevel < 0) lightLevel = 0;
-                        sumRad[m] += SumTl4x * lightLevel / 1000;
+                        lightingNeed[m] += SumTl4x * lightLevel / 1000;
                     }
                     else
                     {
-                        sumNightSunT[m]++;
+                        idleHours[m]++;
                     }
 
-                    sumWindLoss[m] += iWs;
+                    windSpeedSum[m] += iWs;
 
                     if (iGlob < 0.0001) sumDark[m]++;
 
@@ -170,23 +170,23 @@ public static class RenewableEnergyCalc
             // Monthly PV is shared out in proportion to hourly irradiance, and wind in proportion
             // to hourly wind speed.
             double directPerKWH = sgm > Delta ? results.QPv[m] * 1000 / sgm : 0;
-            double windPerWs = sumWindLoss[m] > Delta ? results.QWind[m] * 1000 / sumWindLoss[m] : 0;
+            double windPerWs = windSpeedSum[m] > Delta ? results.QWind[m] * 1000 / windSpeedSum[m] : 0;
 
             // Heating/cooling per degree hour
-            double heatPerDeg = sumIrr[m] > Delta ? loadHeating[m] / sumIrr[m] : 0;
-            double coolPerDeg = sumIab[m] > Delta ? loadCooling[m] / sumIab[m] : 0;
+            double heatPerDeg = heatingDegreeHours[m] > Delta ? loadHeating[m] / heatingDegreeHours[m] : 0;
+            double coolPerDeg = coolingDegreeHours[m] > Delta ? loadCooling[m] / coolingDegreeHours[m] : 0;
             double pumpPerSgm = sgm > Delta ? loadPump[m] / sgm : 0;
 
             double hrsInMonth = climate.DaysIn(m) * 24.0;
             double otherPerH = loadOther[m] / hrsInMonth;
 
             // Per use hour / per hour out of use
-            double bldPerRad = sumRad[m] > Delta ? loadLightBld[m] / sumRad[m] : 0;
-            double workPerUse = sumNight[m] > Delta ? loadLightWork[m] / sumNight[m] : 0;
-            double ventPerUse = sumNight[m] > Delta ? loadVent[m] / sumNight[m] : 0;
-            double stbPerIdle = sumNightSunT[m] > Delta ? loadLightStb[m] / sumNightSunT[m] : 0;
-            double appOtherPerUse = sumNight[m] > Delta ? loadAppOther[m] / sumNight[m] : 0;
-            double appNightPerIdle = sumNightSunT[m] > Delta ? loadAppNight[m] / sumNightSunT[m] : 0;
+            double bldPerRad = lightingNeed[m] > Delta ? loadLightBld[m] / lightingNeed[m] : 0;
+            double workPerUse = useHours[m] > Delta ? loadLightWork[m] / useHours[m] : 0;
+            double ventPerUse = useHours[m] > Delta ? loadVent[m] / useHours[m] : 0;
+            double stbPerIdle = idleHours[m] > Delta ? loadLightStb[m] / idleHours[m] : 0;
+            double appOtherPerUse = useHours[m] > Delta ? loadAppOther[m] / useHours[m] : 0;
+            double appNightPerIdle = idleHours[m] > Delta ? loadAppNight[m] / idleHours[m] : 0;
             double alwaysPerH = loadAlways[m] / hrsInMonth;
             double outLightPerDark = sumDark[m] > Delta ? loadOutdoorLight[m] / sumDark[m] : 0;
 
@@ -205,7 +205,7 @@ public static class RenewableEnergyCalc
                     double pvTot = directPerKWH * iGlob + windPerWs * iWs;
 
                     bool inDay = dw <= wk && model.Building.InUse(hrHour)
-                              || usedHrsDaylight > 0 && dw == wxw && hrHour > startHour && hrHour <= startHour + usedHrsDaylight;
+                              || leftoverUseHours > 0 && dw == wxw && hrHour > startHour && hrHour <= startHour + leftoverUseHours;
                     double lightLoadSum;
                     if (inDay)
                     {

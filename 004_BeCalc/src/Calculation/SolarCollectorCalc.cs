@@ -120,10 +120,10 @@ public static class SolarCollectorCalc
             };
             double tCoolMonthly = 0.5;
             double tSurface = tOutMonth;
-            double tOutside = qhTank.BFactor * tSurface + (1.0 - qhTank.BFactor) * building.HeatingSetpoint;
+            double tankAmbientTemp = qhTank.BFactor * tSurface + (1.0 - qhTank.BFactor) * building.HeatingSetpoint;
             // Tank loss recovered as heat is capped at 10% of the heating demand.
             qSolSt = Math.Min(
-                qhTank.Count * qhTank.HeatLoss * tCoolMonthly * (tWater - tOutside)
+                qhTank.Count * qhTank.HeatLoss * tCoolMonthly * (tWater - tankAmbientTemp)
                     * fqhSt * (1.0 - qhTank.BFactor) * hoursMonth / 1e6,
                 qhXpv * 0.1);
         }

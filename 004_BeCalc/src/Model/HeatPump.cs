@@ -249,13 +249,13 @@ public sealed class VpComp
     /// <summary>HDout fraction: (tiset − t_out)/(tiset − T out design).</summary>
     private static double FracHDout(int m, ClimateData climate, Building bld)
     {
-        var frac = bld.HeatingSetpoint;
+        var heatingSetpoint = bld.HeatingSetpoint;
         var outDesign = bld.OutdoorDesignTemp;
-        var aux = frac - outDesign;
+        var aux = heatingSetpoint - outDesign;
         // When the setpoint equals the outdoor design temperature the fraction is fixed at 1 to
         // avoid division by zero. Example: setpoint 20, design −12, outdoor 4 gives 16/32 = 0.5.
-        if (Math.Abs(aux) < 1e-6) return 1.0;
-        return (frac - climate.OutdoorTempAt(m)) / aux;
+        if (Math.Abs(aux) < Delta) return 1.0;
+        return (heatingSetpoint - climate.OutdoorTempAt(m)) / aux;
     }
 
     public double AirFlowEff(int m, ClimateData climate, Building bld)

@@ -998,10 +998,9 @@ namespace BeCalc.Results
 
             double[] bldSum = SumArrays(heatingPumps, solarPumps, lighting, coolingTotal, fans, lightStb, otherPow);
 
-            // Despite its name, this is the in-use other-electricity row: appliances, special
-            // appliances and extra work lighting, plus general and work lighting for
-            // non-industrial types.
-            var outdoor = isIndustrialOrWarehouse
+            // The in-use other-electricity row: appliances, special appliances and extra work
+            // lighting, plus general and work lighting for non-industrial types.
+            var otherInUse = isIndustrialOrWarehouse
                 ? SumArrays(res.QElApp, res.QElAppSpec, res.QElLightWorkAdd).Select(v => v * 1000).ToArray()
                 : SumArrays(res.QElApp, res.QElAppSpec, res.QElLight, res.QElLightWork, res.QElLightWorkAdd).Select(v => v * 1000).ToArray();
             var night = isIndustrialOrWarehouse
@@ -1009,7 +1008,7 @@ namespace BeCalc.Results
                 : SumArrays(res.QElAppNight, res.QElLightStb, res.QElLightNight).Select(v => v * 1000).ToArray();
             var always = SumArrays(res.QElAppAlways, res.QElLightSup).Select(v => v * 1000).ToArray();
             var out_l = res.QElLightOutdoor.Select(v => v * 1000).ToArray();
-            double[] otherSum = SumArrays(outdoor, night, always, out_l);
+            double[] otherSum = SumArrays(otherInUse, night, always, out_l);
 
             t.Add(DataRowWithRowId(id + "_room_heat", "Rumopvarmning", heatingPumps, 0));
             t.Add(DataRowWithRowId(id + "_solar", "Solvarmeanlæg", solarPumps, 0));
@@ -1020,7 +1019,7 @@ namespace BeCalc.Results
             t.Add(DataRowWithRowId(id + "_bld_constant", "Bygningsdrift - konstant", otherPow, 0));
             t.Add(DataRowWithRowId(id + "_bld_total", "Bygningsdrift", bldSum, 0));
 
-            t.Add(DataRowWithRowId(id + "_other_in_use", "Andet el i brugstiden", outdoor, 0));
+            t.Add(DataRowWithRowId(id + "_other_in_use", "Andet el i brugstiden", otherInUse, 0));
             t.Add(DataRowWithRowId(id + "_other_outside", "Andet el - udenfor brugstiden", night, 0));
             t.Add(DataRowWithRowId(id + "_other_constant", "Andet el - konstant", always, 0));
             t.Add(DataRowWithRowId(id + "_outdoor", "Udelys", out_l, 0));
@@ -1080,12 +1079,9 @@ namespace BeCalc.Results
                 res.QElAppAlways, in_use)
                 .Select(v => v * 1000).ToArray();
 
-            // otherSum is a copy of all_ext, used as the other-electricity total.
-            double[] otherSum = all_ext.Select(v => v).ToArray();
-
             t.Add(DataRowWithRowId(id + "_bld_total", "Bygningsdrift", bldSum.Select(v => v / AREA).ToArray(), 2));
-            t.Add(DataRowWithRowId(id + "_other_total", "Andet elbehov", otherSum.Select(v => v / AREA).ToArray(), 2));
-            t.Add(DataRowWithRowId(id + "_total", "Samlet elbehov", bldSum.Zip(otherSum, (b, o) => (b + o) / AREA).ToArray(), 2));
+            t.Add(DataRowWithRowId(id + "_other_total", "Andet elbehov", all_ext.Select(v => v / AREA).ToArray(), 2));
+            t.Add(DataRowWithRowId(id + "_total", "Samlet elbehov", bldSum.Zip(all_ext, (b, o) => (b + o) / AREA).ToArray(), 2));
             return t;
         }
 
@@ -1185,14 +1181,12 @@ namespace BeCalc.Results
             // monthly factors.
             double annFaktorBld = dSumBld.Sum() > Delta ? vSumBld.Sum() / dSumBld.Sum() : 0;
 
-            var otherOutdoor = SumArrays(res.QElApp, res.QElAppSpec, res.QElAppNight,
+            var otherDemand = SumArrays(res.QElApp, res.QElAppSpec, res.QElAppNight,
                 res.QElAppAlways, res.QElLightWorkAdd, res.QElLightNight,
                 res.QElLightSup, res.QElLightOutdoor).Select(v => v * 1000).ToArray();
             var vOtheTot = res.QVeDirectOther.Zip(res.QBatToOther, (d, b) => d + b).ToArray();
-            double[] dSumOt = otherOutdoor;
-            double[] vSumOt = vOtheTot;
-            double[] faktorOt = dSumOt.Zip(vSumOt, (d, v) => d > Delta ? v / d : 0).ToArray();
-            double annFaktorOt = dSumOt.Sum() > Delta ? vSumOt.Sum() / dSumOt.Sum() : 0;
+            double[] faktorOt = otherDemand.Zip(vOtheTot, (d, v) => d > Delta ? v / d : 0).ToArray();
+            double annFaktorOt = otherDemand.Sum() > Delta ? vOtheTot.Sum() / otherDemand.Sum() : 0;
 
             t.Add(DataRowWithIdAndCustomSum(id + "_to_building", "VE dækning af bygningsdrift", faktorBld, annFaktorBld, 2));
             t.Add(DataRowWithIdAndCustomSum(id + "_to_other", "VE dækning af andet elbehov", faktorOt, annFaktorOt, 2));
