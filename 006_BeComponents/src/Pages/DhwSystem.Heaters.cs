@@ -38,14 +38,14 @@ public partial class DhwSystem : BePageBase
     };
 
     private RenderFragment<HeaderContext<DhwPipeWrapper>> PipeNameHeader =>
-        _ => ColumnHeader("FIELD_NAME", (string)Loc["FIELD_NAME"]);
+        _ => ColumnHeader("FIELD_NAME", Loc["FIELD_NAME"]);
 
     /// <summary>
     /// Every header pairs a help field id with a localized caption key. Each key must exist in both
     /// the help set and the localization resources.
     /// </summary>
     private RenderFragment<HeaderContext<DhwPipeWrapper>> PipeLengthHeader =>
-        _ => ColumnHeader("FIELD_DHW_TUBE_LEN", (string)Loc["TBL_HDR_DHW_TUBE_LEN"]);
+        _ => ColumnHeader("FIELD_DHW_TUBE_LEN", Loc["TBL_HDR_DHW_TUBE_LEN"]);
 
     /// <summary>
     /// Length shows one decimal place ("F1"). The psi value shows three ("F3") and the reduction
@@ -55,13 +55,13 @@ public partial class DhwSystem : BePageBase
         context => NumericCell(context.Item.Length, "F1", value => context.Item.Length = value);
 
     private RenderFragment<HeaderContext<DhwPipeWrapper>> PipePsiHeader =>
-        _ => ColumnHeader("FIELD_DHW_TUBE_PSI", (string)Loc["TBL_HDR_DHW_TUBE_PSI"]);
+        _ => ColumnHeader("FIELD_DHW_TUBE_PSI", Loc["TBL_HDR_DHW_TUBE_PSI"]);
 
     private RenderFragment<CellContext<DhwPipeWrapper>> PipePsiCell =>
         context => NumericCell(context.Item.Psi, "F3", value => context.Item.Psi = value);
 
     private RenderFragment<HeaderContext<DhwPipeWrapper>> PipeBFactorHeader =>
-        _ => ColumnHeader("FIELD_DHW_TUBE_B", (string)Loc["TBL_HDR_DHW_TUBE_B"]);
+        _ => ColumnHeader("FIELD_DHW_TUBE_B", Loc["TBL_HDR_DHW_TUBE_B"]);
 
     private RenderFragment<CellContext<DhwPipeWrapper>> PipeBFactorCell =>
         context => NumericCell(context.Item.BFactor, "F2", value => context.Item.BFactor = value);
@@ -229,7 +229,7 @@ public partial class DhwSystem : BePageBase
         var heater = State.Model.HeaterEl;
         // The old and new names are recorded before the assignment. Moving the assignment first
         // would log the new name as both the before and after value.
-        RecordField((string)Loc["FIELD_NAME"], heater.Name, value, heater.Uid, "HEATER_EL", "id", heater.Name, value);
+        RecordField(Loc["FIELD_NAME"], heater.Name, value, heater.Uid, "HEATER_EL", "id", heater.Name, value);
         heater.Name = value;
         // The edit is flushed and Changed() raised only after the model is updated, so both see
         // the new name.
@@ -242,7 +242,7 @@ public partial class DhwSystem : BePageBase
         var heater = State.Model.HeaterGas;
         // This mirrors RenameHeaterEl with the "HEATER_GAS" key. The old name has to be read
         // before the assignment below.
-        RecordField((string)Loc["FIELD_NAME"], heater.Name, value, heater.Uid, "HEATER_GAS", "id", heater.Name, value);
+        RecordField(Loc["FIELD_NAME"], heater.Name, value, heater.Uid, "HEATER_GAS", "id", heater.Name, value);
         heater.Name = value;
         FlushEdit();
         Changed();
@@ -339,7 +339,7 @@ public partial class DhwSystem : BePageBase
     {
         void Store(double v)
         {
-            RecordField((string)Loc[fieldId], get().ToString(format), v.ToString(format), heater.Uid, section, key,
+            RecordField(Loc[fieldId], get().ToString(format), v.ToString(format), heater.Uid, section, key,
                 get().ToString(CultureInfo.InvariantCulture), v.ToString(CultureInfo.InvariantCulture));
             set(v);
         }

@@ -62,7 +62,7 @@ public partial class DhwSystem : BePageBase
     {
         // The change must be recorded before the name is overwritten, because the old name is read
         // from the tank here and would otherwise already equal the new value.
-        RecordField((string)Loc["FIELD_NAME"], tank.Name, v, tank.Uid, "DHW_TANK", "id", tank.Name, v);
+        RecordField(Loc["FIELD_NAME"], tank.Name, v, tank.Uid, "DHW_TANK", "id", tank.Name, v);
         // Editing is flushed and the change notified only after the name is set, so both see the
         // new value.
         tank.Name = v;

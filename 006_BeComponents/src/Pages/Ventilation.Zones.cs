@@ -111,96 +111,96 @@ public partial class Ventilation : BePageBase
         {
             // The list is built anew on every access, so the setters always use the current
             // Validation and Loc.
-            Header = (string)Loc["TBL_HDR_VENT_NAME"], Kind = TableCellKind.Text,
+            Header = Loc["TBL_HDR_VENT_NAME"], Kind = TableCellKind.Text,
             Text = x => x.Name, Set = (x, v) => x.Name = v
         },
         new TableColumn<VentilationWrapper>     // AREA
         {
-            Header = (string)Loc["TBL_HDR_VENT_AREA"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_AREA"], Kind = TableCellKind.Number,
             NumberFormat = "0.#", Number = x => x.Area,
             Set = (x, v) => x.Area = Validation.Correct(ParseD(v), BuildingLimits.VentArea)
         },
         new TableColumn<VentilationWrapper>     // OCCUPANCY
         {
-            Header = (string)Loc["TBL_HDR_VENT_OCC"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_OCC"], Kind = TableCellKind.Number,
             Number = x => x.OccupancyFactor,
             Set = (x, v) => x.OccupancyFactor = Validation.Correct(ParseD(v), BuildingLimits.OccupancyFactor)
         },
         new TableColumn<VentilationWrapper>     // MECH_FLOW
         {
-            Header = (string)Loc["TBL_HDR_VENT_MECH_FLOW"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_MECH_FLOW"], Kind = TableCellKind.Number,
             Number = x => x.MechVentFlow,
             Set = (x, v) => x.MechVentFlow = Validation.Correct(ParseD(v), BuildingLimits.MechVentFlow)
         },
         new TableColumn<VentilationWrapper>     // HR_EFF
         {
-            Header = (string)Loc["TBL_HDR_VENT_HR_EFF"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_HR_EFF"], Kind = TableCellKind.Number,
             Number = x => x.HeatRecoveryEff,
             Set = (x, v) => x.HeatRecoveryEff = Validation.Correct(ParseD(v), BuildingLimits.HeatRecoveryEff)
         },
         new TableColumn<VentilationWrapper>     // SUPPLY_TEMP
         {
-            Header = (string)Loc["TBL_HDR_VENT_SUPPLY_TEMP"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_SUPPLY_TEMP"], Kind = TableCellKind.Number,
             NumberFormat = "0.#", Number = x => x.SupplyAirTemp,
             Set = (x, v) => x.SupplyAirTemp = Validation.Correct(ParseD(v), BuildingLimits.SupplyAirTemp)
         },
         new TableColumn<VentilationWrapper>     // INF_OCCUPIED
         {
-            Header = (string)Loc["TBL_HDR_VENT_INF_OCC"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_INF_OCC"], Kind = TableCellKind.Number,
             Number = x => x.InfiltrationOccupied,
             Set = (x, v) => x.InfiltrationOccupied = Validation.Correct(ParseD(v), BuildingLimits.Infiltration)
         },
         new TableColumn<VentilationWrapper>     // INF_STANDBY
         {
-            Header = (string)Loc["TBL_HDR_VENT_INF_STB"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_INF_STB"], Kind = TableCellKind.Number,
             Number = x => x.InfiltrationStandby,
             Set = (x, v) => x.InfiltrationStandby = Validation.Correct(ParseD(v), BuildingLimits.InfiltrationStandby)
         },
         new TableColumn<VentilationWrapper>     // SPEC_ELEC
         {
-            Header = (string)Loc["TBL_HDR_VENT_SEL"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_SEL"], Kind = TableCellKind.Number,
             Number = x => x.SpecificElectricity,
             Set = (x, v) => x.SpecificElectricity = Validation.Correct(ParseD(v), BuildingLimits.SpecificElectricity)
         },
         new TableColumn<VentilationWrapper>     // MECH_FLOW_DAY
         {
-            Header = (string)Loc["TBL_HDR_VENT_DAY_FLOW"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_DAY_FLOW"], Kind = TableCellKind.Number,
             Number = x => x.MechVentDay,
             Set = (x, v) => x.MechVentDay = Validation.Correct(ParseD(v), BuildingLimits.MechVentFlowDay)
         },
         new TableColumn<VentilationWrapper>     // INF_DAY
         {
-            Header = (string)Loc["TBL_HDR_VENT_DAY_INF"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_DAY_INF"], Kind = TableCellKind.Number,
             Number = x => x.InfiltrationDay,
             Set = (x, v) => x.InfiltrationDay = Validation.Correct(ParseD(v), BuildingLimits.InfiltrationDay)
         },
         new TableColumn<VentilationWrapper>     // MECH_FLOW_NIGHT
         {
-            Header = (string)Loc["TBL_HDR_VENT_NIGHT_FLOW"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_NIGHT_FLOW"], Kind = TableCellKind.Number,
             Number = x => x.MechVentNight,
             Set = (x, v) => x.MechVentNight = Validation.Correct(ParseD(v), BuildingLimits.MechVentFlowNight)
         },
         new TableColumn<VentilationWrapper>     // INF_NIGHT
         {
-            Header = (string)Loc["TBL_HDR_VENT_NIGHT_INF"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_NIGHT_INF"], Kind = TableCellKind.Number,
             Number = x => x.InfiltrationNight,
             Set = (x, v) => x.InfiltrationNight = Validation.Correct(ParseD(v), BuildingLimits.InfiltrationNight)
         },
         new TableColumn<VentilationWrapper>     // ELEC_PREHEAT Flag
         {
-            Header = (string)Loc["TBL_HDR_VENT_EL_PREHEAT"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_EL_PREHEAT"], Kind = TableCellKind.Number,
             NumberFormat = "0", Number = x => x.ElectricPreHeat ? 1 : 0,
             Set = (x, v) => x.ElectricPreHeat = ParseBool(v)
         },
         new TableColumn<VentilationWrapper>     // MECH_COOLING Flag
         {
-            Header = (string)Loc["TBL_HDR_VENT_MECH_COOLING"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_MECH_COOLING"], Kind = TableCellKind.Number,
             NumberFormat = "0", Number = x => x.MechanicalCooling ? 1 : 0,
             Set = (x, v) => x.MechanicalCooling = ParseBool(v)
         },
         new TableColumn<VentilationWrapper>     // OVERLAPPING Flag
         {
-            Header = (string)Loc["TBL_HDR_VENT_OVERLAPPING"], Kind = TableCellKind.Number,
+            Header = Loc["TBL_HDR_VENT_OVERLAPPING"], Kind = TableCellKind.Number,
             NumberFormat = "0", Number = x => x.InclInCoolingFrac ? 0 : 1,
             Set = (x, v) => x.InclInCoolingFrac = !ParseBool(v)
         }
