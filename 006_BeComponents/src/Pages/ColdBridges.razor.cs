@@ -149,8 +149,8 @@ public class ColdBridges : BePageBase
         // Virtualization depends on the row count. ItemSize must match the rendered row height, or
         // scrolling positions in a virtualized grid drift.
         builder.AddComponentParameter(85, "Virtualize", ShouldVirtualize(model.ColdBridges.Count));
-        builder.AddComponentParameter(86, "ItemSize", 46f);
-        builder.AddComponentParameter(87, "OverscanCount", 12);
+        builder.AddComponentParameter(86, "ItemSize", GridItemSize);
+        builder.AddComponentParameter(87, "OverscanCount", VirtualizeOverscan);
         builder.AddComponentParameter(88, "Class", "be-table-grid be-rot-head");
         builder.AddComponentParameter(89, "ColumnResizeMode", ResizeMode.Column);
         builder.AddComponentParameter(90, "Height", "calc(100vh - var(--mud-appbar-height) - 280px)");

@@ -206,7 +206,7 @@ namespace BeComponents.Pages
                     {
                         // Recorded before the assignment so pv.Name is still the old name. The
                         // name is both the display value and the raw value under the "id" key.
-                        RecordField((string)Loc["FIELD_NAME"], pv.Name, v, pv.Uid, "PV_CELL", "id", pv.Name, v);
+                        RecordField(Loc["FIELD_NAME"], pv.Name, v, pv.Uid, "PV_CELL", "id", pv.Name, v);
                         pv.Name = v;
                         FlushEdit();
                         Changed();
@@ -351,7 +351,7 @@ namespace BeComponents.Pages
                         // format for the undo label, and in invariant culture as the raw value
                         // under the "PV_CELL"/key pair, so the raw form stays independent of the
                         // UI culture.
-                        RecordField((string)Loc[fieldId], get().ToString(format), v.ToString(format), pv.Uid, "PV_CELL", key,
+                        RecordField(Loc[fieldId], get().ToString(format), v.ToString(format), pv.Uid, "PV_CELL", key,
                             get().ToString(CultureInfo.InvariantCulture), v.ToString(CultureInfo.InvariantCulture));
                         set(v);
                         Changed();
@@ -365,7 +365,7 @@ namespace BeComponents.Pages
                     help.AddComponentParameter(18, "OnBlur", EventCallback.Factory.Create<FocusEventArgs>(this, _ =>
                     {
                         var corrected = correct(get());
-                        RecordField((string)Loc[fieldId], get().ToString(format), corrected.ToString(format), pv.Uid, "PV_CELL", key,
+                        RecordField(Loc[fieldId], get().ToString(format), corrected.ToString(format), pv.Uid, "PV_CELL", key,
                             get().ToString(CultureInfo.InvariantCulture), corrected.ToString(CultureInfo.InvariantCulture));
                         set(corrected);
                         FlushEdit();
@@ -405,7 +405,7 @@ namespace BeComponents.Pages
                         // and pv.Orient hold the model representation rather than the display
                         // text.
                         var orientation = TranspConstructWrapper.ToModelOrientation(v);
-                        RecordField((string)Loc["FIELD_PV_ORIENT"], pv.Orient, orientation, pv.Uid, "PV_CELL", "orient", pv.Orient, orientation);
+                        RecordField(Loc["FIELD_PV_ORIENT"], pv.Orient, orientation, pv.Uid, "PV_CELL", "orient", pv.Orient, orientation);
                         pv.Orient = orientation;
                         FlushEdit();
                         Changed();

@@ -190,8 +190,8 @@ public class Shadows : BePageBase
         // Virtualization depends on the row count; ItemSize must match the dense row height so
         // scroll positions line up with rows.
         builder.AddComponentParameter(46, "Virtualize", ShouldVirtualize(State.Model!.Shadings.Count));
-        builder.AddComponentParameter(47, "ItemSize", 46f);
-        builder.AddComponentParameter(48, "OverscanCount", 12);
+        builder.AddComponentParameter(47, "ItemSize", GridItemSize);
+        builder.AddComponentParameter(48, "OverscanCount", VirtualizeOverscan);
         builder.AddComponentParameter(49, "Class", "be-table-grid be-rot-head");
         builder.AddComponentParameter(50, "ColumnResizeMode", ResizeMode.Column);
         builder.AddComponentParameter(51, "Height", "calc(100vh - var(--mud-appbar-height) - 280px)");
@@ -324,7 +324,7 @@ public class Shadows : BePageBase
                 // The undo entry is recorded before Name is assigned so the entry captures the
                 // previous name; the name is passed both as display text and as the stored "id"
                 // value for the SHADING table.
-                RecordField((string)Loc["FIELD_NAME"], context.Item.Name, v, context.Item.Uid, "SHADING", "id", context.Item.Name, v);
+                RecordField(Loc["FIELD_NAME"], context.Item.Name, v, context.Item.Uid, "SHADING", "id", context.Item.Name, v);
                 context.Item.Name = v;
                 FlushEdit();
                 Changed();
@@ -361,7 +361,7 @@ public class Shadows : BePageBase
                 // (for example 12.345 with "F2" shows as 12.35), while the stored pair uses the
                 // invariant culture so the value round-trips regardless of the user's decimal
                 // separator.
-                RecordField((string)Loc[fieldId], get(item).ToString(format), v.ToString(format), item.Uid, "SHADING", column,
+                RecordField(Loc[fieldId], get(item).ToString(format), v.ToString(format), item.Uid, "SHADING", column,
                     get(item).ToString(CultureInfo.InvariantCulture), v.ToString(CultureInfo.InvariantCulture));
                 set(item, v);
                 Changed();
@@ -372,7 +372,7 @@ public class Shadows : BePageBase
             builder.AddComponentParameter(10, "OnBlur", EventCallback.Factory.Create<FocusEventArgs>(this, _ =>
             {
                 var corrected = correct(get(item));
-                RecordField((string)Loc[fieldId], get(item).ToString(format), corrected.ToString(format), item.Uid, "SHADING", column,
+                RecordField(Loc[fieldId], get(item).ToString(format), corrected.ToString(format), item.Uid, "SHADING", column,
                     get(item).ToString(CultureInfo.InvariantCulture), corrected.ToString(CultureInfo.InvariantCulture));
                 set(item, corrected);
                 FlushEdit();

@@ -27,8 +27,8 @@ public partial class Ventilation : BePageBase
         // Virtualization depends on the row count. ItemSize must match the real dense row height,
         // or scrolling positions will drift.
         builder.AddComponentParameter(9, "Virtualize", ShouldVirtualize(items.Count));
-        builder.AddComponentParameter(10, "ItemSize", 46f);
-        builder.AddComponentParameter(11, "OverscanCount", 12);
+        builder.AddComponentParameter(10, "ItemSize", GridItemSize);
+        builder.AddComponentParameter(11, "OverscanCount", VirtualizeOverscan);
         builder.AddComponentParameter(12, "Class", "be-table-grid be-rot-head");
         builder.AddComponentParameter(13, "ColumnResizeMode", ResizeMode.Column);
         // The grid height fills the viewport below the app bar, minus a fixed 280px reserved for
