@@ -50,8 +50,9 @@ public sealed class ModelDiffRow
 }
 
 /// <summary>
-/// Non-generic facade so <see cref="ModelDiffEngine"/> can hold a heterogeneous
-/// registry of entity types and dispatch compare/write without knowing T.
+/// Non-generic facade so <see cref="ModelFieldMap"/> can hold a heterogeneous
+/// registry of entity types and <see cref="ModelInputComparer"/> / <see cref="ModelInputWriter"/>
+/// can dispatch compare/write without knowing T.
 /// </summary>
 public abstract class EntitySpec
 {

@@ -2,7 +2,7 @@ namespace BeComponents.Services;
 
 /// <summary>
 /// Caches the values extracted from the reference Excel by
-/// <see cref="CompareExcelLoader"/>, keyed on a per-environment "storage key"
+/// the <see cref="Pages.Compare"/> page, keyed on a per-environment "storage key"
 /// so the cache from one source doesn't get reused after switching to another.
 ///
 /// Key scheme:

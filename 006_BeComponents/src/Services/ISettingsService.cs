@@ -3,12 +3,12 @@ using FenbeVan.Model;
 namespace BeComponents.Services;
 
 /// <summary>
-/// App-wide settings backed by BeSettings.config.
+/// App-wide settings backed by MAUI <c>Preferences</c>.
 ///
 /// Properties load synchronously (the store's in-memory cache is already
 /// populated at startup). Saves are async - the caller awaits the actual
 /// persistence, and event fan-out happens before the caller resumes (see
-/// <see cref="SettingsStore"/>). This avoids the fire-and-forget
+/// <see cref="Changed"/>). This avoids the fire-and-forget
 /// <c>_ = svc.SaveAsync()</c> pattern that left the page in the new state
 /// while the settings file (which other pages/services read) still
 /// reflected the old one, breaking the next save/load cycle.
@@ -163,7 +163,7 @@ public interface ISettingsService
 
     /// <summary>
     /// Last-used path for the Compare Excel workbook. On desktop this is an
-    /// absolute file path; on web it is a userId (<see cref="WebFileIndexedDb"/>
+    /// absolute file path; on web it is a userId (an IndexedDB
     /// key). May be null (nothing chosen yet).
     /// </summary>
     string? CompareExcelPath { get; }

@@ -5,9 +5,9 @@ namespace BeComponents.Services;
 /// dark mode) that the layout reads synchronously during startup.
 ///
 /// Values are loaded once at app startup - ideally from the same source as
-/// <c>BeSettings.config</c> on the desktop side, so the UI never shows a
+/// the settings (MAUI <c>Preferences</c>) on the desktop side, so the UI never shows a
 /// "flash of default" before their stored values kick in.
-/// <c>_Layout.razor</c> consults the cache from <c>OnInitialized</c>, and the
+/// <c>MainLayout.razor</c> consults the cache from <c>OnInitialized</c>, and the
 /// settings window writes through to it whenever the user changes a palette /
 /// mode so the next navigation reflects the new state immediately.
 ///
@@ -21,7 +21,7 @@ public interface IUiPrefsStore
     string? Get(string key);
 
     /// <summary>
-    /// Writes the value into the cache. BeUiPreferences.config
+    /// Writes the value into the cache. MAUI <c>Preferences</c>
     /// owns long-lived storage (see <c>Settings.razor</c>).
     /// </summary>
     Task SetAsync(string key, string value);

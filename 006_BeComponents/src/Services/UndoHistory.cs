@@ -11,8 +11,8 @@ namespace BeComponents.Services;
 public sealed record UndoConflict(string MessageKey, object[] Args);
 
 /// <summary>
-/// Eine rueckgaengig-/wiederherstellbare Stammdaten-Aktion, einheitlich ueber alle Seiten
-/// (Plan 0.31.2, V3.31.0): <see cref="PageId"/>, <see cref="FieldKey"/>, <see cref="OldValue"/>,
+/// Eine rueckgaengig-/wiederherstellbare Stammdaten-Aktion, einheitlich ueber alle Seiten:
+/// <see cref="PageId"/>, <see cref="FieldKey"/>, <see cref="OldValue"/>,
 /// <see cref="NewValue"/> tragen Stapel, Konfliktpruefung und „letzte Aktion"-Meldung; bei
 /// Einzelfeld-Aktionen ist Feld/Wert gleichzeitig die XField-Beschriftung bzw. der XField-Inhalt,
 /// bei strukturellen Aktionen ein sprechendes Symbol/Icon- Kennung.
