@@ -2,6 +2,7 @@ using System.IO.Compression;
 using System.Text;
 using System.Xml.Linq;
 using BeCalc.Calculation;
+using BeCalc.Climate;
 using BeCalc.Model;
 using DataHub;
 
@@ -39,6 +40,25 @@ public class ParserAndClimateTests
     {
         // (20 - -12) K × (wall 120 × 0.15 + windows 2 × 1.5 × 0.8)
         Assert.Equal(32 * (18 + 2.4), HeatLossCalc.TransLoss(Sample()), 6);
+    }
+
+    [Fact]
+    public void Summer_comfort_writes_the_yearly_hours_above_25_with_the_monthly_ones()
+    {
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".zip");
+        using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+        using (var w = new StreamWriter(zip.CreateEntry("DRY_2014-2023.csv").Open()))
+            w.Write("header\n" + string.Concat(Enumerable.Repeat("0;0;0;0;30;0;0\n", 8760)));
+        var climate = ClimateData.From(ClimateFiles.FromZip(path));
+        File.Delete(path);
+        var model = Sample();
+        model.HeatedRoom = new HeatedRoom { Area = 20, HeatCapacity = 100, VentBasic = 0.3 };
+        var results = new BeCalc.Results.MonthlyResults();
+
+        OvertemperatureCalc.Compute(model, climate, results);
+
+        Assert.True(results.SummerH25.Sum() > 8000);
+        Assert.Equal(results.SummerH25.Sum(), results.TempAbove25);
     }
 
     [Fact]

@@ -142,6 +142,7 @@ public static class OvertemperatureCalc
         }
 
         results.SummerComfortComputed = true;
+        results.TempAbove25 = hcg;
         results.TempAbove26 = hcg26;
         results.TempAbove27 = hcg27;
         results.TempAbove28 = hcg28;

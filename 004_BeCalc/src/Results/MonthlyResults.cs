@@ -110,6 +110,7 @@ public sealed class MonthlyResults
     /// Whole-year counts kept separately from the monthly hour arrays; nothing here derives them
     /// from those arrays, so whoever fills one must fill the other consistently.
     /// </summary>
+    public int TempAbove25 { get; set; }
     public int TempAbove26 { get; set; }
     public int TempAbove27 { get; set; }
     public int TempAbove28 { get; set; }

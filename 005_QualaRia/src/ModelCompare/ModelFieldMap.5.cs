@@ -27,9 +27,7 @@ public static partial class ModelFieldMap
         IReadOnlyList<HeatedRoomWrapper> Rooms(Be05Model m) => m.HeatedRooms;
         // Heated room fields carry no per-item label, so every room yields the same empty label.
         Func<HeatedRoomWrapper, int, string> roomLabel = (_, _) => "";
-        // Area and heat capacity both map to C7, so a compare or write on that cell touches two
-        // model values; the later write of the same text wins on the sheet side.
-        f.Add(new ModelField<HeatedRoomWrapper>("solar.heated_rooms[0].area", Rooms, roomLabel, _ => "C7",
+        f.Add(new ModelField<HeatedRoomWrapper>("solar.heated_rooms[0].area", Rooms, roomLabel, _ => "C6",
             d => N(d.Area), (d, v) => d.Area = D(v)));                                 // Coefficient surface chauffee Att/Isol
         f.Add(new ModelField<HeatedRoomWrapper>("solar.heated_rooms[0].heat_capacity", Rooms, roomLabel, _ => "C7",
             d => N(d.HeatCapacity), (d, v) => d.HeatCapacity = D(v)));                 // Capacite chaleur interieure
